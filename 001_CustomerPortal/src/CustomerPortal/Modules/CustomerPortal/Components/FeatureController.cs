@@ -1,0 +1,7 @@
+namespace CustomerPortal.Modules.CustomerPortal.Components
+{
+    public class FeatureController
+    {
+        public FeatureController() { }
+    }
+}
