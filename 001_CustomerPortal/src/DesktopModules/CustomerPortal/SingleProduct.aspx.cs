@@ -17,7 +17,7 @@ using CustomerPortal.Modules.CustomerPortal.Class;
 
 namespace CustomerPortal.Modules.CustomerPortal
 {
-    public partial class PortalSignUp1 : CustomerPortalModuleBase, IActionable
+    public partial class PortalSignUp1 : View, IActionable
     {
         protected void getRecord(string moduleCode, bool isViewCall)
         {

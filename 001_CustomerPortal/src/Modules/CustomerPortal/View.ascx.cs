@@ -10,7 +10,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using CustomerPortal.Modules.CustomerPortal.Class;
-using CustomerPortal.Modules.CustomerPortal.Library;
 using System.Web.Script.Serialization;
 using Newtonsoft.Json;
 using System.Net.Http;
@@ -477,12 +476,13 @@ namespace CustomerPortal.Modules.CustomerPortal
 
         }
 
-        void createDiv(string divName, string divClass,string controlToAdd)
+        HtmlGenericControl createDiv(string divName, string divClass,string controlToAdd)
         {
             HtmlGenericControl newDiv = new HtmlGenericControl("div");
             newDiv.ID = divName;
             newDiv.Attributes.Add("class", divClass);
             addHTMLChildToControl(newDiv, controlToAdd);
+            return newDiv;
         }
         void addHTMLChildToControl(HtmlGenericControl childControl,string controlToAdd)
         {

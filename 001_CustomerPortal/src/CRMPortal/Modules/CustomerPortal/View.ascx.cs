@@ -15,22 +15,15 @@ namespace CustomerPortal.Modules.CustomerPortal
     using System.Security.Cryptography;
     using System.IO;
     using System.Text;
-    using CallOut = CustomerPortal.Modules.CustomerPortal.Class.CallOut;
-    using CP_Admin = CustomerPortal.Modules.CustomerPortal.Class.CP_Admin;
-    using CP_User = CustomerPortal.Modules.CustomerPortal.Class.CP_User;
-    using CRMConfiguration = CustomerPortal.Modules.CustomerPortal.Class.CRMConfiguration;
-    using CRMCredential = CustomerPortal.Modules.CustomerPortal.Class.CRMCredential;
-    using ErrorManager = CustomerPortal.Modules.CustomerPortal.Class.ErrorManager;
-    using FieldDataTypes = CustomerPortal.Modules.CustomerPortal.Class.FieldDataTypes;
-    using LayoutData = CustomerPortal.Modules.CustomerPortal.Class.LayoutData;
-    using LoginData = CustomerPortal.Modules.CustomerPortal.Class.LoginData;
-    using PanelField = CustomerPortal.Modules.CustomerPortal.Class.PanelField;
-    using PanelList = CustomerPortal.Modules.CustomerPortal.Class.PanelList;
-    using PanelWrapper = CustomerPortal.Modules.CustomerPortal.Class.PanelWrapper;
-    using PostData = CustomerPortal.Modules.CustomerPortal.Class.PostData;
-    using RequestData = CustomerPortal.Modules.CustomerPortal.Class.RequestData;
-    using ResponseData = CustomerPortal.Modules.CustomerPortal.Class.ResponseData;
-    using ResponseFormatResult = CustomerPortal.Modules.CustomerPortal.Class.ResponseFormatResult;
+    using CP_Admin = global::CustomerPortal.Modules.CustomerPortal.Class.CP_Admin;
+    using CRMCredential = global::CustomerPortalAdmin.Modules.CustomerPortalAdmin.Class.CRMCredential;
+    using FieldDataTypes = global::CustomerPortal.Modules.CustomerPortal.Class.FieldDataTypes;
+    using LayoutData = global::CustomerPortal.Modules.CustomerPortal.Class.LayoutData;
+    using PanelField = global::CustomerPortalAdmin.Modules.CustomerPortalAdmin.Class.PanelField;
+    using PanelList = global::CustomerPortal.Modules.CustomerPortal.Class.PanelList;
+    using PanelWrapper = global::CustomerPortal.Modules.CustomerPortal.Class.PanelWrapper;
+    using PostData = global::CustomerPortal.Modules.CustomerPortal.Class.PostData;
+    using RequestData = global::CustomerPortal.Modules.CustomerPortal.Class.RequestData;
 
     /// ----------------------------------------------------------------------------
     /// <summary>

@@ -451,23 +451,23 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 {
                                     string subject = (from t in v.Attributes
                                                    where t.Key.Equals("subject")
-                                                   select t.Value).FirstOrDefault();
+                                                   select Convert.ToString(t.Value)).FirstOrDefault();
 
                                     string notetext = (from t in v.Attributes
                                                     where t.Key.Equals("notetext")
-                                                    select t.Value).FirstOrDefault();
+                                                    select Convert.ToString(t.Value)).FirstOrDefault();
 
                                     string filename = (from t in v.Attributes
                                                     where t.Key.Equals("filename")
-                                                    select t.Value).FirstOrDefault();
+                                                    select Convert.ToString(t.Value)).FirstOrDefault();
 
                                     string id = (from t in v.Attributes
                                               where t.Key.Equals("annotationid")
-                                              select t.Value).FirstOrDefault();
+                                              select Convert.ToString(t.Value)).FirstOrDefault();
 
                                     string documentbody = (from t in v.Attributes
                                                         where t.Key.Equals("documentbody")
-                                                        select t.Value).FirstOrDefault();
+                                                        select Convert.ToString(t.Value)).FirstOrDefault();
 
 
                                     subject = subject == null ? "" : subject;

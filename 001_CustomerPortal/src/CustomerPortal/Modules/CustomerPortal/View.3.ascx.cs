@@ -292,11 +292,11 @@ namespace CustomerPortal.Modules.CustomerPortal
                     int countdisplay = 0;
                     foreach (EditValueFields obj in EditFields)
                     {
-                        string subject = obj.Attributes.Where(t => t.Key.Equals("subject")).Select(t => t.Value).FirstOrDefault();
-                        string notetext = obj.Attributes.Where(t => t.Key.Equals("notetext")).Select(t => t.Value).FirstOrDefault();
-                        string filename = obj.Attributes.Where(t => t.Key.Equals("filename")).Select(t => t.Value).FirstOrDefault();
-                        string annotationid = obj.Attributes.Where(t => t.Key.Equals("annotationid")).Select(t => t.Value).FirstOrDefault();
-                        string documentbody = obj.Attributes.Where(t => t.Key.Equals("documentbody")).Select(t => t.Value).FirstOrDefault();
+                        string subject = obj.Attributes.Where(t => t.Key.Equals("subject")).Select(t => Convert.ToString(t.Value)).FirstOrDefault();
+                        string notetext = obj.Attributes.Where(t => t.Key.Equals("notetext")).Select(t => Convert.ToString(t.Value)).FirstOrDefault();
+                        string filename = obj.Attributes.Where(t => t.Key.Equals("filename")).Select(t => Convert.ToString(t.Value)).FirstOrDefault();
+                        string annotationid = obj.Attributes.Where(t => t.Key.Equals("annotationid")).Select(t => Convert.ToString(t.Value)).FirstOrDefault();
+                        string documentbody = obj.Attributes.Where(t => t.Key.Equals("documentbody")).Select(t => Convert.ToString(t.Value)).FirstOrDefault();
 
                         subject = subject == null ? "" : subject;
                         notetext = notetext == null ? "" : notetext;

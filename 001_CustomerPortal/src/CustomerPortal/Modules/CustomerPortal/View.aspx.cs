@@ -1,9 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Http.Extensions.Compression.Core.Compressors;
-using System.Net.Http.Extensions;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Modules.Actions;
 using DotNetNuke.Services.Exceptions;
@@ -31,6 +31,23 @@ namespace CustomerPortal.Modules.CustomerPortal
 	public partial class View : CustomerPortalModuleBase, IActionable
 	{
 		#region Properties
+
+		protected RequestData loginData;
+		protected CP_Admin objAdmin;
+		protected CP_Role objRole;
+		protected Dictionary<string, object> dicAllFields;
+		protected List<Dictionary<string, dynamic>> listDicAllRecords;
+		protected List<PostData> dropDownData = new List<PostData>();
+		protected List<DropOptions> listOfOptions = new List<DropOptions>();
+		protected List<Dictionary<string, bool>> lstEditableFields = new List<Dictionary<string, bool>>();
+		protected List<TableHeaderDetails> listHeadersWithClass = new List<TableHeaderDetails>();
+		protected List<string> createRightsModules = new List<string>();
+		protected List<string> deleteRightsModules = new List<string>();
+		protected List<string> editRightsModules = new List<string>();
+		protected List<string> onlyViewModule = new List<string>();
+		protected bool isStandAlone;
+		protected bool isRefresh;
+		protected bool refreshState;
 
 		#endregion
 	}

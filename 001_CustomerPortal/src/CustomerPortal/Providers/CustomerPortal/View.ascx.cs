@@ -8,7 +8,6 @@ using System.Security;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using System.Xml;
 using System.Xml.Serialization;
 using DotNetNuke;
 using DotNetNuke.Common;

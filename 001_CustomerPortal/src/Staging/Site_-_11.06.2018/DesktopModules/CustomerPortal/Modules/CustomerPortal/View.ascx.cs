@@ -19,7 +19,6 @@ using System.Linq;
 using System.Web.Script.Serialization;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using CustomerPortal.DataRepository;
 using CustomerPortal.Modules.CustomerPortal.Class;
 using Newtonsoft.Json;
 using System.Net.Mail;

@@ -1,0 +1,8 @@
+using DotNetNuke.Entities.Modules;
+
+namespace CustomerPortal.Modules.CustomerPortal
+{
+    public class CustomerPortalModuleBase : PortalModuleBase
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using DotNetNuke.Entities.Modules;
+
+namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
+{
+    public class CustomerPortalAdminModuleBase : PortalModuleBase
+    {
+    }
+}
