@@ -15,7 +15,7 @@ if [ -n "$missing" ]; then
     apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
 SQL_DLL=stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll CRM_DLL=stubs/CrmService/bin/Debug/net10.0/CrmService.dll
-[ -f site/bin/CustomerPortal.dll ] || bash build.sh
+[ -f site/bin/CustomerPortal.dll ] || bash build.sh --no-tests
 [ -f $SQL_DLL ] || dotnet build stubs/SqlServer
 [ -f $CRM_DLL ] || dotnet build stubs/CrmService
 
@@ -79,7 +79,7 @@ for i in $(seq 300); do
     code=$(curl -s -o /dev/null -w '%{http_code}' "$URL" || true)
     case $code in 000|502|503|504) sleep 0.5 ;; *) break ;; esac
 done
-case $code in 000|502|503|504) echo "the site does not answer (logs: $RUN)" >&2; exit 1 ;; esac
+case $code in 000|502|503|504) echo "the site does not answer" >&2; cat "$RUN/mono.log" >&2; exit 1 ;; esac
 echo "Portal:      $URL"
 echo "Admin:       $URL?module=CustomerPortalAdmin"
 echo "CRM service: http://127.0.0.1:$CRM_PORT"

@@ -8,7 +8,8 @@ npm install --no-audit --no-fund --loglevel=error
 rm -rf site
 mkdir -p site/bin site/Scripts
 cp example/Default.aspx example/web.config site/
-cp 001_CustomerPortal/bin/Debug/net48/*.dll 002_Data/bin/Debug/net48/*.dll site/bin/
+cp 001_CustomerPortal/bin/Debug/net48/*.dll site/bin/
+cp 002_Data/bin/Debug/net48/*.dll site/bin/
 cp node_modules/jquery/dist/jquery.min.js site/Scripts/
 
 # module NAME PROJECT ASCX_FOLDERS...: DesktopModules/NAME/ with the .ascx files, manifest, resources and own assets

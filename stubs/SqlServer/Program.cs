@@ -64,8 +64,9 @@ class SqlServer
                     Send(stream, ((MemoryStream)w.BaseStream).ToArray());
                 }
             }
-            catch (IOException)
+            catch (Exception)
             {
+                // client gone or unreadable message: drop this connection only
             }
         }
     }
@@ -106,20 +107,22 @@ class SqlServer
         return true;
     }
 
+    // Packets of at most 4096 bytes, all written at once.
     static void Send(Stream s, byte[] data)
     {
+        var output = new MemoryStream();
         byte id = 1;
-        for (int pos = 0; pos < data.Length || pos == 0; pos += 4088)
+        int pos = 0;
+        do
         {
             int n = Math.Min(4088, data.Length - pos);
             bool last = pos + n >= data.Length;
-            s.Write(new byte[] { 0x04, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, id++, 0 });
-            s.Write(data, pos, n);
-            if (last)
-            {
-                break;
-            }
+            output.Write(new byte[] { 0x04, (byte)(last ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, id++, 0 });
+            output.Write(data, pos, n);
+            pos += n;
         }
+        while (pos < data.Length);
+        s.Write(output.ToArray());
     }
 
     static void PreLogin(BinaryWriter w)
@@ -149,12 +152,12 @@ class SqlServer
         BVarChar(w, prog);
         w.Write(new byte[] { 12, 0, 0x07, 0xD0 });
         string database = Encoding.Unicode.GetString(msg, BitConverter.ToUInt16(msg, 68), BitConverter.ToUInt16(msg, 70) * 2);
-        w.Write((byte)0xE5);
+        w.Write((byte)0xE3);
         w.Write((ushort)(3 + database.Length * 2));
         w.Write((byte)1);
         BVarChar(w, database);
         w.Write((byte)0);
-        w.Write((byte)0xE5);
+        w.Write((byte)0xE3);
         w.Write((ushort)8);
         w.Write(new byte[] { 7, 5 });
         w.Write(Collation);
@@ -287,7 +290,7 @@ class SqlServer
                 Done(w, affected >= 0 ? 0x10 : 0, 0, affected);
             }
         }
-        catch (SqliteException e)
+        catch (Exception e)
         {
             Error(w, e.Message);
         }

@@ -332,7 +332,7 @@ namespace CustomerPortal.Modules.CustomerPortal
         /// <summary>
         /// Function to post the data to an API
         /// </summary>
-        protected string getServiceData(string methodName, string requestData)
+        protected internal string getServiceData(string methodName, string requestData)
         {
             string serviceData = string.Empty;
             try

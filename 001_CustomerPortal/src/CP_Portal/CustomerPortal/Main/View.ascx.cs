@@ -295,7 +295,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 return lstRole;
             }
         }
-        private List<CP_Admin> getAdminData()
+        internal List<CP_Admin> getAdminData()
         {
             SqlConnection cnHDCustomer = new SqlConnection(DotNetNuke.Common.Utilities.Config.GetConnectionString());
             List<CP_Admin> lstAdmin = new List<CP_Admin>();

@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json.Linq;
 using CustomerPortal.Modules.CustomerPortal.Class;
+using DotNetNuke.Web.Client.ClientResourceManagement;
 using System.Web.UI;
 using System.Security.Policy;
 using static System.Net.Mime.MediaTypeNames;
@@ -33,7 +34,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 		#region Properties
 
 		protected RequestData loginData;
-		protected CP_Admin objAdmin;
+		protected internal CP_Admin objAdmin;
 		protected CP_Role objRole;
 		protected Dictionary<string, object> dicAllFields;
 		protected List<Dictionary<string, dynamic>> listDicAllRecords;
@@ -50,5 +51,64 @@ namespace CustomerPortal.Modules.CustomerPortal
 		protected bool refreshState;
 
 		#endregion
+
+		protected void Page_PreRender(object sender, EventArgs e)
+		{
+			ClientResourceManager.RegisterScript(this.Page, ControlPath + "/Assets/JS/fullcalendar.min.js", 100);
+			ClientResourceManager.RegisterScript(this.Page, ControlPath + "/Assets/JS/app.js", 100);
+			ClientResourceManager.RegisterScript(this.Page, ControlPath + "/Assets/JS/jquery.blockui.min.js", 100);
+			ClientResourceManager.RegisterStyleSheet(this.Page, ControlPath + "/Assets/CSS/fullcalendar.css", 100);
+			ClientResourceManager.RegisterStyleSheet(this.Page, ControlPath + "/Assets/CSS/font-awesome.min.css", 100);
+		}
+
+		protected void Page_Load(object sender, EventArgs e)
+		{
+			loadCRM_LoginInfo();
+			if (objAdmin == null || !objAdmin.IsSuccess || loginData == null)
+			{
+				div_CRMAuthenticationFailed.Style.Add("display", "block");
+				fullwidth_wrapper.Style.Add("display", "none");
+				return;
+			}
+			if (objAdmin.IsThemeColorEnable)
+			{
+				overrideThemeColorCSS(objAdmin.ThemeColor);
+			}
+			string moduleName = Convert.ToString(Session["modulename"]);
+			if (!IsPostBack)
+			{
+				fillUpRepeater();
+				if (Convert.ToBoolean(Session["isCalendarCall"]))
+				{
+					ViewState["editRecordID"] = Session["calendarEventID"];
+					Session["isCalendarCall"] = Session["calendarEventID"] = null;
+					if (checkpermission())
+					{
+						showDetailofRecord(moduleName);
+					}
+				}
+				else
+				{
+					Session["modulename"] = "dashboard";
+					loadDashboard();
+				}
+			}
+			else if (Convert.ToString(ViewState["Layout"]) == "AddEditLayout")
+			{
+				loadAddPage(moduleName, false);
+			}
+			else if (Convert.ToBoolean(Session["NoteAdd"]))
+			{
+				showDetailofRecord(moduleName);
+			}
+			else if (moduleName == "dashboard")
+			{
+				loadDashboard();
+			}
+			else if (moduleName == "contact")
+			{
+				loadProfileLayout(moduleName);
+			}
+		}
 	}
 }

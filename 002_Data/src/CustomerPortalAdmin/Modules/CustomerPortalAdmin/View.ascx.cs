@@ -110,6 +110,7 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                                 this.ViewState["adminID"] = objAdmin.CP_AdminID;
 
                                 txtPortalName.Text = objAdmin.PortalName;
+                                txtServerURL.Text = objAdmin.ServiceURL;
                                 
                                 txtUserName.Text = (objAdmin.UserName == null || objAdmin.UserName.Trim().Length == 0) ? "Customer Portal" : objAdmin.UserName.Trim();
                                 if (objAdmin.URL.ToLower().EndsWith(".svc"))
