@@ -41,8 +41,10 @@ dotnet $CRM_DLL $CRM_PORT & pids="$pids $!"
 wait_port $SQL_PORT
 wait_port $CRM_PORT
 
-sed "s/127\.0\.0\.1,14330/127.0.0.1,$SQL_PORT/" example/web.config > site/web.config
-fastcgi-mono-server4 /applications=/:"$PWD/site" /socket=tcp:127.0.0.1:$FCGI_PORT /printlog=false \
+# each run serves its own copy of the site, with the SQL port in its web.config
+cp -r site "$RUN/site"
+sed "s/127\.0\.0\.1,14330/127.0.0.1,$SQL_PORT/" example/web.config > "$RUN/site/web.config"
+fastcgi-mono-server4 /applications=/:"$RUN/site" /socket=tcp:127.0.0.1:$FCGI_PORT /printlog=false \
     >"$RUN/mono.log" 2>&1 & pids="$pids $!"
 cat > "$RUN/nginx.conf" <<EOF
 user $(id -un);
@@ -61,7 +63,7 @@ http {
     scgi_temp_path $RUN/scgi;
     server {
         listen 127.0.0.1:$SITE_PORT;
-        root $PWD/site;
+        root $RUN/site;
         location ~* ^/(Scripts|DesktopModules/[^/]+/Assets)/ { }
         location / {
             include /etc/nginx/fastcgi_params;

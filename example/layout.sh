@@ -40,3 +40,5 @@ a=site/DesktopModules/CustomerPortal/Assets
 { cat $n/moment/min/moment.min.js; echo; cat $n/fullcalendar/dist/fullcalendar.min.js; } > $a/JS/fullcalendar.min.js
 cp $n/fullcalendar/dist/fullcalendar.css $a/CSS/
 cp $n/block-ui/jquery.blockUI.js $a/JS/jquery.blockui.min.js
+cp $n/font-awesome/css/font-awesome.min.css $a/CSS/
+cp -r $n/font-awesome/fonts $a/

@@ -16,6 +16,7 @@ public class AdminTests
     public static async Task<Browser> Save(Site site, Dictionary<string, string> values, Dictionary<string, (string, byte[])> files = null)
     {
         var browser = new Browser();
+        site.Template = null;
         await browser.Get(site.Url("?module=CustomerPortalAdmin"));
         var all = new Dictionary<string, string> { ["txtPortalName"] = "Customer Portal", ["txtURL"] = OrgUrl, ["txtUserName"] = CrmUser, ["txtPassword"] = CrmPassword, ["txtServerURL"] = site.CrmUrl };
         foreach (var value in values)
@@ -29,9 +30,14 @@ public class AdminTests
     // What the portal's tests start from: a successful setup with the calendar on, in the given template.
     internal static async Task Configure(Site site, string template = "StandAlone")
     {
+        if (site.Template == template)
+        {
+            return;
+        }
         await Save(site, new());
         var browser = await Save(site, new() { ["ddlPortalTemplate"] = template, ["ChkCalendar"] = "true", ["txtRecordPerPage"] = "10", ["lstTopModules"] = "incident,salesorder", ["lstRecentActivities"] = "incident" });
         Assert.Contains("Connection Successful!", browser.Text("id_Strong_Error_Message"));
+        site.Template = template;
     }
 
     [Fact]

@@ -15,6 +15,7 @@ public sealed class Site : IDisposable
     public static readonly string Root = FindRoot();
     public readonly string DataDir = Directory.CreateTempSubdirectory("portal-data").FullName;
     public int SitePort, CrmPort, SqlPort, FcgiPort;
+    public string Template;     // the portal template the admin settings were last saved with
     Process process;
 
     public Site()

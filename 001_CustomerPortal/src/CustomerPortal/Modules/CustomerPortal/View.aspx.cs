@@ -97,7 +97,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 			{
 				loadAddPage(moduleName, false);
 			}
-			else if (Convert.ToBoolean(Session["NoteAdd"]))
+			else if (Convert.ToBoolean(Session["NoteAdd"]) && moduleName == "incident")
 			{
 				showDetailofRecord(moduleName);
 			}
