@@ -164,6 +164,13 @@ public class Browser
 
     public string Text(string id) => Find(id).TextContent.Trim();
 
+    // Shown as the page's own style says: an inline display wins over the markup's hidden class.
+    public bool Shown(string id)
+    {
+        string style = Find(id).GetAttribute("style") ?? "";
+        return style.Contains("display:block") || !style.Contains("display:none") && !Find(id).ClassList.Contains("scp-hidden");
+    }
+
     static string Suffix<T>(Dictionary<string, T> map, IElement element)
     {
         return map?.Keys.FirstOrDefault(k => element.Id == k || (element.Id ?? "").EndsWith("_" + k));

@@ -9,6 +9,7 @@ namespace CustomerPortal.Modules.CustomerPortal.Class
         public List<string> idList { get; set; }
         public List<string> recordList { get; set; }
         public List<string> dateList { get; set; }
+        public string totalRecord { get; set; }
     }
 
 }

@@ -134,6 +134,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                             RequestData resultObj = JsonConvert.DeserializeObject<RequestData>(saveResult);
                             if (resultObj.issuccess || (resultObj.CallDetail.message != null && resultObj.CallDetail.message.Equals("No data found")))
                             {
+                                objRecentActivityData.totalRecord = resultObj.TotalRecord;
                                 if (resultObj.ResponseData != null && resultObj.ResponseData != "")
                                 {
                                     List<LookUpWrapper> lstLookupWrappers =
@@ -173,7 +174,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                         createDiv("divModuleNumber" + i, "number", "divDetails" + i);
                         createSpan("span_rcdCount_" + lstTopModules[i], "",
-                            (Convert.ToString(objRecentActivityData.recordList.Count())), "divModuleNumber" + i);
+                            (objRecentActivityData.totalRecord ?? Convert.ToString(objRecentActivityData.recordList.Count())), "divModuleNumber" + i);
 
                         createDiv("divModuleDesc" + i, "desc", "divDetails" + i);
                         createSpan("span_modulename_" + lstTopModules[i], "", objRecentActivityData.moduleDisplayName, "divModuleDesc" + i);
