@@ -103,6 +103,7 @@ public class Browser
     }
     public IHtmlDocument Page;
     public string Address;
+    public HttpResponseMessage Response;     // the last answer, e.g. a download's bytes and headers
 
     public async Task<IHtmlDocument> Get(string url)
     {
@@ -179,6 +180,7 @@ public class Browser
     async Task<IHtmlDocument> Load(HttpResponseMessage response)
     {
         Address = response.RequestMessage.RequestUri.ToString();
+        Response = response;
         string html = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, Address + " answered " + response.StatusCode + "\n" + html);
         Page = new HtmlParser().ParseDocument(html);

@@ -349,8 +349,8 @@ namespace CustomerPortal.Modules.CustomerPortal
                                                         totalLineDisc = totalLineDisc + Convert.ToDouble(lDiscount);
 
                                                     }
-                                                    totalLineSubTotal = totalLineSubTotal + totalLineDisc;
-                                                    totalLineGR = totalLineSubTotal - (totalLineTax + totalLineDisc);
+                                                    totalLineSubTotal = totalLineSubTotal + totalLineDisc - totalLineTax;
+                                                    totalLineGR = totalLineSubTotal - totalLineDisc + totalLineTax;
 
                                                     tr = new TableRow();
                                                     tc = new TableCell();

@@ -127,7 +127,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                             TextBox txt = (TextBox)profilePlaceHolder.FindControl("txt_" + item.Key);
                                             txt.Text = dictFields[item.Key] == null ? "" : dictFields[item.Key];
                                             txt.Enabled = false;
-                                            if (item.Key == "new_username")
+                                            if (item.Key == "new_username" || item.Key == "emailaddress1")
                                             {
                                                 txt.Enabled = false;
                                             }

@@ -101,7 +101,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 TextBox noteTextbox = (TextBox)noteAddPlaceholder.FindControl("txt_notetext");
                 NoteText = noteTextbox == null ? "" : noteTextbox.Text;
                 TextBox txt_filename = (TextBox)noteAddPlaceholder.FindControl("txt_filename");
-                fileNameDlfield = null == txt_filename ? "" : txt_filename.Text.Split('\\').Last();
+                fileNameDlfield = ((FileUpload)noteAddPlaceholder.FindControl("fileUpload_documentbody")).FileName.Split('\\').Last();
                 if (txt_filename != null)
                     txt_filename.Text.Trim();
                 FileUpload documentbodyUpload = (FileUpload)noteAddPlaceholder.FindControl("fileUpload_documentbody");
@@ -529,7 +529,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                         this.id_span_view_message.Style.Add("display", "inline-block");
                         this.id_span_view_message.InnerHtml = resRecord.CallDetail.message;
 
-                        if (resRecord.CallDetail.message != null && resRecord.CallDetail.message.ToLower().Contains("permission"))
+                        if (resRecord.CallDetail.message != null)
                         {
                             ViewState["SecurityError"] = resRecord.CallDetail.message;
                             getListofRecords(moduleCode, "", "createdon", "desc", 1, false);

@@ -48,6 +48,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
             if (isRefresh)
             {
+                this.ViewState["Layout"] = null;
                 if (isStandAlone)
                 {
                     Session["isAddSubModule"] = false;
@@ -437,6 +438,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 catch (Exception)
                 {
                 }
+                stopLoading();
             }
 
         }

@@ -422,7 +422,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                 if (field.name.ToLower().Contains("password"))
                 {
-                    tb.Attributes.Add("type", "Password");
+                    tb.TextMode = TextBoxMode.Password;
                     tb.Attributes.Add("autocomplete", "new-password");
                 }
 
