@@ -76,11 +76,11 @@
         </tr>
         <tr>
             <td>Appointment Color</td>
-            <td><asp:TextBox ID="txtAppointmentCallColor" runat="server" CssClass="scp-color" /></td>
+            <td><asp:TextBox ID="txtAppointmentCallColor" runat="server" CssClass="scp-color" Text="#660000" /></td>
         </tr>
         <tr>
             <td>Phone Call Color</td>
-            <td><asp:TextBox ID="txtPhoneCallColor" runat="server" CssClass="scp-color" /></td>
+            <td><asp:TextBox ID="txtPhoneCallColor" runat="server" CssClass="scp-color" Text="#006600" /></td>
         </tr>
         <tr>
             <td>Calendar</td>
