@@ -16,8 +16,6 @@ public class RecordTests
 
     static List<string> Titles(Browser browser) => browser.Page.QuerySelectorAll("table.scp-table tbody tr").Select(r => r.Children[1].TextContent.Trim()).ToList();
 
-    static bool Shown(Browser browser, string id) => browser.Find(id).GetAttribute("style").Contains("display:block");
-
     static async Task<Browser> CasesOf(string user, string password, Site site)
     {
         var browser = await PortalTests.SignIn(site, user, password);
@@ -121,7 +119,7 @@ public class RecordTests
         await browser.Post("linkDelete_Record_View", new() { ["confirm_value"] = "Yes" });
         Assert.Equal("Case deleted successfully.", browser.Text("id_span_view_message"));
         await browser.Post("linkSearchList", new() { ["txtSearchName"] = title });
-        Assert.True(Shown(browser, "id_NoListRecordFound"));
+        Assert.True(browser.Shown("id_NoListRecordFound"));
     }
 
     [Fact]
@@ -142,7 +140,7 @@ public class RecordTests
     {
         var browser = await CasesOf("ann", "Portal@123", site);
         await browser.Post("linkSearchList", new() { ["txtSearchName"] = "no such case " + Guid.NewGuid() });
-        Assert.True(Shown(browser, "id_NoListRecordFound"));
+        Assert.True(browser.Shown("id_NoListRecordFound"));
         Assert.Equal("No Record(s) Found.", browser.Text("id_NoListRecordFound"));
         Assert.Contains("display:none", browser.Find("divListView").GetAttribute("style"));
     }
@@ -158,6 +156,6 @@ public class RecordTests
         await browser.Post("linkDelete_Record_View", new() { ["confirm_value"] = "Yes" });
         Assert.Equal("You do not have permission to delete this Case", browser.Text("id_span_view_message"));
         Assert.Equal("error", browser.Find("id_span_view_message").ClassName);
-        Assert.True(Shown(browser, "div_ListView_Wrapper"));
+        Assert.True(browser.Shown("div_ListView_Wrapper"));
     }
 }
