@@ -30,10 +30,15 @@ public class NoteAndProfileTests
         var browser = await AddNote(subject, "scan.pdf", bytes);
         Assert.Equal("Note added successfully.", browser.Text("span_addNote_message"));
 
-        var note = browser.Page.QuerySelectorAll("ul.scp-notes li").Single(li => li.QuerySelector("strong").TextContent == subject);
-        await browser.Post(note.QuerySelector("a[id*='annotationDownloadCall']").Id);
-        Assert.Equal("scan.pdf", browser.Response.Content.Headers.ContentDisposition.FileName);
-        Assert.Equal(bytes, await browser.Response.Content.ReadAsByteArrayAsync());
+        var page = browser.Page;
+        var note = page.QuerySelectorAll("ul.scp-notes li").Single(li => li.QuerySelector("strong").TextContent == subject);
+        for (int i = 0; i < 5; i++)     // each download is the file alone, never followed by the page
+        {
+            browser.Page = page;        // a download leaves the browser on the case's page
+            await browser.Post(note.QuerySelector("a[id*='annotationDownloadCall']").Id);
+            Assert.Equal("scan.pdf", browser.Response.Content.Headers.ContentDisposition.FileName);
+            Assert.Equal(bytes, await browser.Response.Content.ReadAsByteArrayAsync());
+        }
     }
 
     [Fact]

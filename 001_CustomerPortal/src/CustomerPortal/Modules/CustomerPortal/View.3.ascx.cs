@@ -462,6 +462,10 @@ namespace CustomerPortal.Modules.CustomerPortal
                     }
                 }
             }
+            catch(System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch(Exception exc)
             {
                 testError.InnerHtml = testError.InnerHtml + exc.Message.ToString() + exc.StackTrace.ToString();
