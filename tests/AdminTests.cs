@@ -1,5 +1,8 @@
 // The admin settings screen (002_Data), through the real site.
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 [Collection("site")]
@@ -73,6 +76,20 @@ public class AdminTests
         var browser = await Save(site, new() { ["txtPassword"] = "wrong" });
         Assert.Equal("Invalid CRM user name or password", browser.Text("id_Strong_Error_Message"));
         Assert.Contains("error", browser.Find("div_Setting_Message").ClassName);
+    }
+
+    // The settings are saved even when the service refuses the user; the stored password is the whole encrypted value.
+    [Fact]
+    public async Task APasswordOfSixteenOrMoreCharactersIsStoredWhole()
+    {
+        string password = "a-password-of-26-characters";
+        await Save(site, new() { ["txtPassword"] = password });
+        using var db = new SqliteConnection("Data Source=" + Path.Combine(site.DataDir, "CustomerPortal.db") + ";Pooling=False");
+        db.Open();
+        string stored = (string)new SqliteCommand("SELECT Password FROM CP_Admin", db).ExecuteScalar();
+        using var aes = Aes.Create();
+        aes.Key = SHA256.HashData(Encoding.ASCII.GetBytes("ENCRYPTION_KEY_PLACEHOLDER"));
+        Assert.Equal(password, Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(stored), new byte[16])));
     }
 
     [Fact]

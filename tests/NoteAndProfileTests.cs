@@ -44,10 +44,13 @@ public class NoteAndProfileTests
     [Fact]
     public async Task ABlockedFileTypeIsRefused()
     {
-        string subject = "Tool " + Guid.NewGuid();
-        var browser = await AddNote(subject, "tool.exe", new byte[] { 77, 90 });
-        Assert.Equal("Invalid file", browser.Text("span_addNote_message"));
-        Assert.DoesNotContain(subject, browser.Find("div_Note_Wrapper").TextContent);
+        foreach (string fileName in new[] { "tool.exe", "TOOL.EXE" })
+        {
+            string subject = "Tool " + Guid.NewGuid();
+            var browser = await AddNote(subject, fileName, new byte[] { 77, 90 });
+            Assert.Equal("Invalid file", browser.Text("span_addNote_message"));
+            Assert.DoesNotContain(subject, browser.Find("div_Note_Wrapper").TextContent);
+        }
     }
 
     [Fact]

@@ -158,4 +158,14 @@ public class RecordTests
         Assert.Equal("error", browser.Find("id_span_view_message").ClassName);
         Assert.True(browser.Shown("div_ListView_Wrapper"));
     }
+
+    [Fact]
+    public async Task AnEditTheRoleLacksOpensNoForm()
+    {
+        var browser = await CasesOf("bob", "Basic@456", site);
+        Assert.Contains("display:none", browser.Find("RecordlinkOptionEdit_0").ParentElement.GetAttribute("style"));
+        await browser.Post("RecordlinkOptionEdit_0");
+        Assert.False(browser.Shown("divAddEditForm"));
+        Assert.Empty(browser.Page.QuerySelectorAll("[id$='_txt_title']"));
+    }
 }

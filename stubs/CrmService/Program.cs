@@ -166,7 +166,7 @@ class CrmService
         {
             using var aes = Aes.Create();
             aes.Key = SHA256.HashData(Encoding.ASCII.GetBytes(keyText));
-            return Encoding.ASCII.GetString(aes.DecryptCbc(Convert.FromBase64String(text), new byte[16]));
+            return Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(text), new byte[16]));
         }
         catch (Exception)
         {

@@ -119,11 +119,12 @@ namespace DotNetNuke.Services.Exceptions
 {
     public class Exceptions
     {
-        // Shows the error in place of the module.
+        // Logs the error (to the server's standard error) and shows a plain message in place of the module.
         public static void ProcessModuleLoadException(Control ctrl, Exception exc)
         {
+            Console.Error.WriteLine(exc);
             ctrl.Controls.Clear();
-            ctrl.Controls.Add(new LiteralControl("<div class=\"dnnFormMessage dnnFormError\">Error: " + HttpUtility.HtmlEncode(exc.Message) + "</div>"));
+            ctrl.Controls.Add(new LiteralControl("<div class=\"dnnFormMessage dnnFormError\">Error: the module is currently unavailable.</div>"));
         }
 
         public static void ProcessModuleLoadException(DotNetNuke.Entities.Modules.PortalModuleBase ctrl, Exception exc)

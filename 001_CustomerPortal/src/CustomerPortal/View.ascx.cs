@@ -21,6 +21,7 @@ using Newtonsoft.Json.Linq;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.UI.Skins;
 using DotNetNuke.Services.Localization;
+using DotNetNuke.Services.Exceptions;
 
 #endregion
 
@@ -183,8 +184,9 @@ namespace CustomerPortal.Modules.CustomerPortal
                     listDicAllRecords.Add(dicAllFields);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
 

@@ -338,12 +338,12 @@ namespace CustomerPortal.Modules.CustomerPortal
             try
             {
                 string url = string.Format("{0}/{1}", objAdmin.ServiceURL, methodName);
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.BaseAddress = new Uri(url);
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 HttpContent _requestData = new StringContent(requestData, UnicodeEncoding.UTF8, "application/json");
 
-                HttpResponseMessage _response = client.PostAsync(url, _requestData).Result;
+                using HttpResponseMessage _response = client.PostAsync(url, _requestData).Result;
 
                 if (_response.IsSuccessStatusCode)
                 {

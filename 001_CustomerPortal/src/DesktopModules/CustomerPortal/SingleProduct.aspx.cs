@@ -9,6 +9,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using CustomerPortal.Modules.CustomerPortal;
 using DotNetNuke.Entities.Modules;
+using DotNetNuke.Services.Exceptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CustomerPortal.Modules.CustomerPortal.Class;
@@ -264,6 +265,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
     }

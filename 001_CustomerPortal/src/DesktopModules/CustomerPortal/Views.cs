@@ -69,8 +69,9 @@ namespace CustomerPortal.Modules.CustomerPortal
                     btnRightPageNaigationSelect.Style["display"] = "none";
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
 
         }
@@ -142,7 +143,7 @@ namespace CustomerPortal.Modules.CustomerPortal
         protected void linkSearchList_ServerClick(object sender, EventArgs e)
         {
             string searchKeyWord = string.Empty;
-            if (rptMainTable.Items.Count > 0)
+            if (rptMainTable.Items.Count > 0 || ViewState["isSearchRunning"] != null)
             {
                 searchKeyWord = txtSearchName.Text.Trim();
                 string moduleName = Convert.ToString(Session["modulename"]);

@@ -33,7 +33,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 {
                     if (globalAccessibleModules.Contains(tempSingleData.ToLower().Trim()))
                     {
-                        if (!strEntityString.Contains(tempSingleData))
+                        if (!(strEntityString + ",").Contains("," + tempSingleData + ","))
                         {
                             strEntityString = strEntityString + "," + tempSingleData;
                         }
@@ -366,7 +366,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             else if (controlToAdd.Equals("profilePlaceHolder"))
             {
-                dbTopModulesPlaceholder.Controls.Add(dynamicLink);
+                profilePlaceHolder.Controls.Add(dynamicLink);
             }
             else if (Placeholder == "dbTopModulesPlaceholder") {
                 ((HtmlGenericControl)dbTopModulesPlaceholder.FindControl(controlToAdd)).Controls.Add(dynamicLink);

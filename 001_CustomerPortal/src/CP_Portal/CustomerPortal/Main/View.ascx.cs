@@ -1,6 +1,7 @@
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Security;
+using DotNetNuke.Services.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -189,6 +190,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
         protected void search_article_ServerClick(object sender, EventArgs e)

@@ -341,7 +341,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex1)
             {
-
+                Exceptions.ProcessModuleLoadException(this, ex1);
             }
             finally
             {
@@ -456,7 +456,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
         public string EncryptString(string plainText)
         {
-            string key = "YOUR_ENCRYPTION_KEY";
+            string key = System.Web.Configuration.WebConfigurationManager.AppSettings["PortalEncryptionKey"];
             byte[] EncryptKey = { };
             SHA256 sha256 = SHA256.Create();
             EncryptKey = sha256.ComputeHash(Encoding.ASCII.GetBytes(key));
@@ -479,7 +479,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                             using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                             {
 
-                                byte[] toEncrypt = Encoding.ASCII.GetBytes(plainText);
+                                byte[] toEncrypt = Encoding.UTF8.GetBytes(plainText);
                                 cryptoStream.Write(toEncrypt, 0, toEncrypt.Length);
                                 cryptoStream.FlushFinalBlock();
                                 array = memoryStream.ToArray();

@@ -17,6 +17,7 @@ using DotNetNuke.Security.Permissions;
 using System.Data.SqlClient;
 using DotNetNuke.Entities.Modules.Actions; 
 using DotNetNuke.Entities.Modules;
+using DotNetNuke.Services.Exceptions;
 using System.Net.Mail;
 
 
@@ -227,7 +228,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     RequestData responseData = JsonConvert.DeserializeObject<RequestData>(response);
                                     if (responseData.CallDetail.message.Trim().Equals("No data found"))
                                     {
-                                        return;
+                                        break;
                                     }
                                     var devPanelWrapper = this.createDiv("div_Detail_Panel_line_items", "panel line_items scp-dtl-panel", "div_Details_Wrapper");
                                     var devPanelALLTitle = this.createDiv("div_Detail_ColTitle_line_items", "scp-col-12 panel-title", "div_Detail_Panel_line_items");
@@ -402,7 +403,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                         }
                     }
 
-                    catch (Exception ex) { }
+                    catch (Exception ex) { Exceptions.ProcessModuleLoadException(this, ex); }
 
                     if (moduleCode == "incident" & hasAnnotation)
                     {

@@ -234,13 +234,13 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     string symbol = response.Currency;
 
                                     List<LookUpWrapper> objcurrency = JsonConvert.DeserializeObject<List<LookUpWrapper>>(symbol);
-                                    if (objcurrency != null)
+                                    if (objcurrency != null && objcurrency.Count > 0)
                                     {
                                         symbol = objcurrency[0].Attributes.Where(t => t.Key.Equals("currencysymbol")).Select(t => t.Value).FirstOrDefault();
                                         if (symbol != null)
                                         {
                                             string value1 = lstFormatedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
-                                            dictFields[item.Key] = Convert.ToString(value1.Replace(symbol, ""));
+                                            dictFields[item.Key] = Convert.ToString(value1?.Replace(symbol, ""));
                                         }
                                         else
                                         {
@@ -398,7 +398,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
-
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
     }

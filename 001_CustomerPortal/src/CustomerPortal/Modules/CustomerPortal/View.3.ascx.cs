@@ -69,6 +69,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception e)
             {
+                Exceptions.ProcessModuleLoadException(this, e);
             }
             
         }
@@ -143,7 +144,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                             this.span_addNote_message.Style.Add("display", "block");
                             this.span_addNote_message.InnerHtml = "File size exceed the limits of "+filerep.MaxFileSize;
                         }
-                        else if (blockedFile.Contains(fileNameDlfield.Split('.').Last()))
+                        else if (blockedFile.Contains(fileNameDlfield.Split('.').Last(), StringComparer.OrdinalIgnoreCase))
                         {
                             this.span_addNote_message.Attributes["Class"] = "error";
                             this.span_addNote_message.Style.Add("display", "block");
@@ -239,6 +240,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
             
         }
@@ -396,6 +398,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch(Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
 
@@ -455,7 +458,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                         Response.Charset = "";
                         Response.Cache.SetCacheability(HttpCacheability.NoCache);
                         Response.ContentType = "application/octet-stream";
-                        Response.AppendHeader("Content-Disposition", "attachment; filename=" + filename);
+                        Response.AppendHeader("Content-Disposition", "attachment; filename=\"" + filename + "\"");
                         Response.BinaryWrite(bytes);
                         Response.Flush();
                         Response.End();
@@ -468,7 +471,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch(Exception exc)
             {
-                testError.InnerHtml = testError.InnerHtml + exc.Message.ToString() + exc.StackTrace.ToString();
+                Exceptions.ProcessModuleLoadException(this, exc);
             }
         }
         #endregion
@@ -554,6 +557,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
                 return;
             }
             finally

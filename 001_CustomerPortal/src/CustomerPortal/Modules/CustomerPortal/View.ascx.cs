@@ -435,8 +435,9 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Exceptions.ProcessModuleLoadException(this, ex);
                 }
                 stopLoading();
             }

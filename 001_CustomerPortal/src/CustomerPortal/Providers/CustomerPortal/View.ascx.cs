@@ -255,6 +255,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
 
@@ -397,6 +398,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
 
@@ -574,6 +576,9 @@ namespace CustomerPortal.Modules.CustomerPortal
                         case ValidationType.valDouble:
                             rangeValidator.Type = ValidationDataType.Double;
                             break;
+                        case ValidationType.valMoney:
+                            rangeValidator.Type = ValidationDataType.Currency;
+                            break;
                         default:
                             break;
                     }
@@ -583,6 +588,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
 
@@ -789,6 +795,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
 
 

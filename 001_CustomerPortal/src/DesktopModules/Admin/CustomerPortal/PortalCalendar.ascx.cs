@@ -118,7 +118,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
             foreach (Dictionary<string, List<PostData>> item in allowedModules)
             {
-                allowedModule = item.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
+                allowedModule = item.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault() ?? allowedModule;
             }
 
             List<string> listToCheck = new List<string>()
@@ -380,6 +380,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception err)
             {
+                Exceptions.ProcessModuleLoadException(this, err);
             }
         }
 
@@ -390,12 +391,12 @@ namespace CustomerPortal.Modules.CustomerPortal
             {
 
                 string url = string.Format("{0}/{1}", objAdmin.ServiceURL, methodName);
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(url);
                 client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
                 HttpContent content = new StringContent(requestData, Encoding.UTF8, "application/json");
 
-                HttpResponseMessage result = client.PostAsync(url, content).Result;
+                using HttpResponseMessage result = client.PostAsync(url, content).Result;
                 if (result.IsSuccessStatusCode)
                 {
                     jSONString = result.Content.ReadAsStringAsync().Result;
@@ -477,7 +478,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                         row.PortalUserAvatar = reader["PortalUserAvatar"] is DBNull ? "" : Convert.ToString(reader["PortalUserAvatar"]);
                         row.PortalUserAvatarData = reader["PortalUserAvatarData"] is DBNull ? null : (byte[])(reader["PortalUserAvatarData"]);
                         row.RecentActivities = reader["RecentActivities"] is DBNull ? "" : Convert.ToString(reader["RecentActivities"]);
-                        row.RecentActivities = reader["TopModules"] is DBNull ? "" : Convert.ToString(reader["TopModules"]);
+                        row.TopModules = reader["TopModules"] is DBNull ? "" : Convert.ToString(reader["TopModules"]);
                         row.AppointmentColor = reader["AppointmentColor"] is DBNull ? "" : Convert.ToString(reader["AppointmentColor"]);
                         row.PhoneCallColor = reader["PhoneCallColor"] is DBNull ? "" : Convert.ToString(reader["PhoneCallColor"]);
                         row.TaskColor = reader["TaskColor"] is DBNull ? "" : Convert.ToString(reader["TaskColor"]);
@@ -502,7 +503,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
         public string EncryptString(string plainText)
         {
-            string Key = "YOUR_ENCRYPTION_KEY";
+            string Key = System.Web.Configuration.WebConfigurationManager.AppSettings["PortalEncryptionKey"];
 
             byte[] iv = new byte[16];
             byte[] array;
@@ -518,7 +519,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                 CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, transform, CryptoStreamMode.Write);
 
-                byte[] bytes = Encoding.ASCII.GetBytes(plainText);
+                byte[] bytes = Encoding.UTF8.GetBytes(plainText);
 
                 cryptoStream.Write(bytes, 0, bytes.Length);
                 cryptoStream.FlushFinalBlock();

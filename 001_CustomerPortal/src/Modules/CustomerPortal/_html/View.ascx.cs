@@ -145,7 +145,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                     //gets options from layout->optionsList
                     string testOptions = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.OptionsList).FirstOrDefault();
-                    List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>> Options = JsonConvert.DeserializeObject<List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>>>(testOptions);
+                    List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>> Options = JsonConvert.DeserializeObject<List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>>>(testOptions ?? "[]");
 
                     listOfOptions = new List<DropOptions>();
                     foreach (Dictionary<string, Dictionary<string, Dictionary<string, int>>> field in Options)//foreach option fields
@@ -153,7 +153,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                         foreach(Dictionary<string, Dictionary<string, int>> option in field.Values)//foreach dropdown name
                         { 
                             DropOptions drop = new DropOptions();
-                            drop.fieldName = field.Select(t => t.Key).FirstOrDefault();
+                            drop.fieldName = field.Where(t => t.Value == option).Select(t => t.Key).FirstOrDefault();
                             drop.fieldOptions = new Dictionary<string, int>();//get field options
                             
                             foreach(Dictionary<string, int> text in option.Values)//foreach option Name Value
@@ -233,8 +233,9 @@ namespace CustomerPortal.Modules.CustomerPortal
                     btnCancel.CssClass = "hover active scp-button action-form-btn scp-cancel-btn";
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
             finally
             {
@@ -333,7 +334,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 
                 //gets options from layout->optionsList
                 string testOptions = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.OptionsList).FirstOrDefault();
-                List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>> Options = JsonConvert.DeserializeObject<List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>>>(testOptions);
+                List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>> Options = JsonConvert.DeserializeObject<List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>>>(testOptions ?? "[]");
 
                 listOfOptions = new List<DropOptions>();
                 foreach (Dictionary<string, Dictionary<string, Dictionary<string, int>>> field in Options)//foreach option fields
@@ -341,7 +342,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                     foreach (Dictionary<string, Dictionary<string, int>> option in field.Values)//foreach dropdown name
                     {
                         DropOptions drop = new DropOptions();
-                        drop.fieldName = field.Select(t => t.Key).FirstOrDefault();
+                        drop.fieldName = field.Where(t => t.Value == option).Select(t => t.Key).FirstOrDefault();
                         drop.fieldOptions = new Dictionary<string, int>();//get field options
 
                         foreach (Dictionary<string, int> text in option.Values)//foreach option Name Value
@@ -420,8 +421,9 @@ namespace CustomerPortal.Modules.CustomerPortal
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
         #endregion

@@ -306,6 +306,7 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                         catch (Exception exx)
                         {
                             //exception for getAdminData
+                            Exceptions.ProcessModuleLoadException(this, exx);
                         }
                     }
                     else
@@ -796,7 +797,7 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                         + "PortalName VARCHAR(50) NOT NULL, "
                         + "URL  VARCHAR(100) NOT NULL, "
                         + "UserName  VARCHAR(50) NOT NULL, "
-                        + "Password  VARCHAR(30) NOT NULL, "
+                        + "Password  VARCHAR(MAX) NOT NULL, "
                         + "ServiceURL  VARCHAR(100) NOT NULL,"
                         + "RecordsPerPage  VARCHAR(3), "
                         + "PortalLogo  VARCHAR(100), "
@@ -906,7 +907,7 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
             catch (Exception ex) 
             {
                 connection.Close();
-                return lstAdmin;
+                throw;
             }
         }
 
@@ -981,7 +982,7 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                         command.Parameters.Add("@PortalName", SqlDbType.VarChar, 50).Value = objAdmin.PortalName;
                         command.Parameters.Add("@URL", SqlDbType.VarChar, 100).Value = objAdmin.URL;
                         command.Parameters.Add("@UserName", SqlDbType.VarChar, 50).Value = objAdmin.UserName;
-                        command.Parameters.Add("@Password", SqlDbType.VarChar, 30).Value = objAdmin.Password;
+                        command.Parameters.Add("@Password", SqlDbType.VarChar, -1).Value = objAdmin.Password;
                         command.Parameters.Add("@ServiceURL", SqlDbType.VarChar, 100).Value = objAdmin.ServiceURL;
                         command.Parameters.Add("@RecordsPerPage", SqlDbType.VarChar, 3).Value = objAdmin.RecordsPerPage;
                         command.Parameters.Add("@PortalLogo", SqlDbType.VarChar, 100).Value = objAdmin.PortalLogo;
@@ -1037,13 +1038,13 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
             {
                 string strServiceURI = string.Format("{0}/{1}", txtServerURL.Text.Trim(), methodName);
 
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.BaseAddress = new Uri(strServiceURI);
                 httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
 
                 HttpContent content = new StringContent(requestData, Encoding.UTF8, "application/json");
 
-                HttpResponseMessage result = httpClient.PostAsync(strServiceURI, content).Result;
+                using HttpResponseMessage result = httpClient.PostAsync(strServiceURI, content).Result;
 
                 if (result.IsSuccessStatusCode)
                 {
@@ -1075,7 +1076,7 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
             var memoryStream = new MemoryStream();
             var encryptor = aes.CreateEncryptor();
             var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
-            var plainBytes = System.Text.Encoding.ASCII.GetBytes(plainText);
+            var plainBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
             cryptoStream.Write(plainBytes, 0, plainBytes.Length);
             cryptoStream.FlushFinalBlock();
             var encryptedBytes = memoryStream.ToArray();

@@ -420,7 +420,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
-
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
     }

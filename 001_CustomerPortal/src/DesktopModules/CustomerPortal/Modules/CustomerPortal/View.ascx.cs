@@ -65,7 +65,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             JavaScriptSerializer js = new JavaScriptSerializer();
             string sRequest = js.Serialize(dataReq);
 
-            getServiceData("savedata", sRequest);
+            SetDisctionaryData(tblFields, getServiceData("savedata", sRequest), true);
         }
 
         #endregion
@@ -95,7 +95,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
-
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
 
@@ -125,6 +125,8 @@ namespace CustomerPortal.Modules.CustomerPortal
                     if (!checkpermission())
                         return;
 
+                    if (editRightsModules == null || !editRightsModules.Contains(moduleCode))
+                        return;
 
                     this.ViewState["Layout"] = "AddEditLayout";
                     this.ViewState["isEditCall"] = true;
@@ -203,7 +205,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
-
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
 
@@ -252,6 +254,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
             finally
             {
@@ -532,7 +535,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             catch (Exception ex)
             {
-
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
             finally
             {

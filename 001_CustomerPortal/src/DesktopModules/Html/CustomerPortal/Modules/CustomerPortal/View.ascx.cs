@@ -184,7 +184,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 }
                 catch (Exception ex)
                 {
-                    TextBox1.Text = "Error " + lstTopModules[i] + ": " + ex.Message + ex.InnerException + ex.StackTrace;
+                    Exceptions.ProcessModuleLoadException(this, ex);
                 }
             }
 
@@ -200,7 +200,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 {
                     TextBox1.Text = "Error " + lstRecentActivity[i] + ": " + ex.Message + ex.InnerException + ex.StackTrace;
                 }
-                if (objRecentActivityData != null)
+                if (objRecentActivityData != null && objRecentActivityData.moduleDisplayName != null)
                 {
                     createDiv("divRecentActivityModuleWrapper" + i, "recent-activity", "div_RecentActivity");
                     createDiv("divActivityTab" + i, "activity-tab", "divRecentActivityModuleWrapper" + i);

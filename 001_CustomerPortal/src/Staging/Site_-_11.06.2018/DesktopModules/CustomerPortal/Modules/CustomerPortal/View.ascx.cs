@@ -172,16 +172,20 @@ namespace CustomerPortal.Modules.CustomerPortal
                          Response.Charset = "";
                          Response.Cache.SetCacheability(HttpCacheability.NoCache);
                          Response.ContentType = "application/octet-stream";
-                         Response.AppendHeader("Content-Disposition", "attachment; filename=" + filename);
+                         Response.AppendHeader("Content-Disposition", "attachment; filename=\"" + filename + "\"");
                          Response.BinaryWrite(bytes);
                          Response.Flush();
                          Response.End();                  
                      }
                 }
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
-                testError.InnerHtml = testError.InnerHtml + ex.Message + ex.InnerException + ex.StackTrace + ex.Source + ex.TargetSite;
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
         }
         public void getCalendarData()
@@ -211,7 +215,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 List<PostData> modules = new List<PostData>();
                 foreach (Dictionary<string, List<PostData>> module in loginResponse)
                 {
-                    modules = module.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
+                    modules = module.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault() ?? modules;
                 }
                 List<string> allowedModules = new List<string> { "task", "phonecall", "appointment" };
                 CRMCredential crmCred = new CRMCredential();
@@ -359,6 +363,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             catch (Exception ex)
             {
                 label_json.InnerHtml = "[]";
+                Exceptions.ProcessModuleLoadException(this, ex);
             }
 
         }
