@@ -78,6 +78,14 @@ public class AdminTests
         Assert.Contains("error", browser.Find("div_Setting_Message").ClassName);
     }
 
+    // The CRM password as the admin screen encrypts it for the service.
+    internal static string Encrypt(string password)
+    {
+        using var aes = Aes.Create();
+        aes.Key = SHA256.HashData(Encoding.ASCII.GetBytes("ENCRYPTION_KEY_PLACEHOLDER"));
+        return Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(password), new byte[16]));
+    }
+
     // The settings are saved even when the service refuses the user; the stored password is the whole encrypted value.
     [Fact]
     public async Task APasswordOfSixteenOrMoreCharactersIsStoredWhole()
@@ -86,10 +94,7 @@ public class AdminTests
         await Save(site, new() { ["txtPassword"] = password });
         using var db = new SqliteConnection("Data Source=" + Path.Combine(site.DataDir, "CustomerPortal.db") + ";Pooling=False");
         db.Open();
-        string stored = (string)new SqliteCommand("SELECT Password FROM CP_Admin", db).ExecuteScalar();
-        using var aes = Aes.Create();
-        aes.Key = SHA256.HashData(Encoding.ASCII.GetBytes("ENCRYPTION_KEY_PLACEHOLDER"));
-        Assert.Equal(password, Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(stored), new byte[16])));
+        Assert.Equal(Encrypt(password), new SqliteCommand("SELECT Password FROM CP_Admin", db).ExecuteScalar());
     }
 
     [Fact]

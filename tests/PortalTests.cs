@@ -1,7 +1,5 @@
 // The portal page (001_CustomerPortal): sign-in, menu, dashboard, breadcrumb, theme colour and logout, through the real site.
 using System.Net.Http.Json;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -92,10 +90,7 @@ public class PortalTests
     // Cases of ann that the CRM service counts, asked of the service as the portal asks it.
     async Task<string> CrmTotal(string module)
     {
-        using var aes = Aes.Create();
-        aes.Key = SHA256.HashData(Encoding.ASCII.GetBytes("ENCRYPTION_KEY_PLACEHOLDER"));
-        aes.IV = new byte[16];
-        string password = Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(Encoding.ASCII.GetBytes(AdminTests.CrmPassword), 0, AdminTests.CrmPassword.Length));
+        string password = AdminTests.Encrypt(AdminTests.CrmPassword);
         var request = new JsonObject
         {
             ["Credential"] = new JsonObject { ["Username"] = AdminTests.CrmUser, ["Password"] = password, ["Uri"] = AdminTests.OrgUrl, ["Contactid"] = "c0a70000-0000-4000-8000-000000000001" },
