@@ -98,14 +98,12 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                     
                     if (checkTableExist())
                     {
-                        List<CP_Admin> lstAdmin = new List<CP_Admin>();
-                        lstAdmin = getAdminData();
+                        List<CP_Admin> lstAdmin = getAdminData();
                         try
                         {
                             if (lstAdmin.Count > 0)
                             {
-                                CP_Admin objAdmin = new CP_Admin();
-                                objAdmin = lstAdmin.First();
+                                CP_Admin objAdmin = lstAdmin.First();
                                 
                                 this.ViewState["adminID"] = objAdmin.CP_AdminID;
 
@@ -135,11 +133,11 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                                 }
                                 else if (objAdmin.URL.ToLower().EndsWith("/"))
                                 {
-                                    objCred.Uri = string.Format("{0}XRMServices/2011/Organization.svc", objAdmin.URL); ;
+                                    objCred.Uri = string.Format("{0}XRMServices/2011/Organization.svc", objAdmin.URL);
                                 }
                                 else
                                 {
-                                    objCred.Uri = string.Format("{0}/XRMServices/2011/Organization.svc", objAdmin.URL); ;
+                                    objCred.Uri = string.Format("{0}/XRMServices/2011/Organization.svc", objAdmin.URL);
                                 }
 
 
@@ -303,10 +301,10 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                                 this.ViewState["IsFirstTime"] = true;
                             }
                         }
-                        catch (Exception exx)
+                        catch (Exception ex)
                         {
                             //exception for getAdminData
-                            Exceptions.ProcessModuleLoadException(this, exx);
+                            Exceptions.ProcessModuleLoadException(this, ex);
                         }
                     }
                     else
@@ -361,23 +359,19 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                 objAdmin.URL = string.Format("{0}/XRMServices/2011/Organization.svc", txtURL.Text);
             }
 
-            string strURL = txtServerURL.Text.Trim();
-
-            strURL = strURL != string.Empty ? strURL.Substring(strURL.Length - 1) : strURL;
-
             objAdmin.ServiceURL = txtServerURL.Text;
 
             string recentActivities = string.Empty;
-            bool is1st = false;
+            bool isFirstActivity = false;
 
             foreach (ListItem lstItem in lstRecentActivities.Items)
             {
                 if (lstItem.Selected)
                 {
-                    if (!is1st)
+                    if (!isFirstActivity)
                     {
                         recentActivities = lstItem.Value;
-                        is1st = true;
+                        isFirstActivity = true;
                     }
                     else
                     {
@@ -388,20 +382,20 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
 
             string topModules = string.Empty;
 
-            bool is1st1 = false;
+            bool isFirstModule = false;
 
-            foreach (ListItem lstItem1 in lstTopModules.Items)
+            foreach (ListItem lstItem in lstTopModules.Items)
             {
-                if (lstItem1.Selected)
+                if (lstItem.Selected)
                 {
-                    if (!is1st1)
+                    if (!isFirstModule)
                     {
-                        topModules = lstItem1.Value;
-                        is1st1 = true;
+                        topModules = lstItem.Value;
+                        isFirstModule = true;
                     }
                     else
                     {
-                        topModules = topModules + "," + lstItem1.Value;
+                        topModules = topModules + "," + lstItem.Value;
                     }
                 }
             }
@@ -417,8 +411,7 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
             objAdmin.TaskColor = "";
             objAdmin.PhoneCallColor = txtPhoneCallColor.Text;
 
-            List<CP_Admin> lstAdmin = new List<CP_Admin>();
-            lstAdmin = getAdminData();
+            List<CP_Admin> lstAdmin = getAdminData();
             //chk theme color
             if (ChkThemeColor.Checked == true)
             {
@@ -536,18 +529,16 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                     if (this.ViewState["IsFirstTime"] != null && Convert.ToBoolean(this.ViewState["IsFirstTime"]))
                     {
                         table_otherDetails.Style.Add("display", "block");
-                        System.Web.Script.Serialization.JavaScriptSerializer serializer1 = new System.Web.Script.Serialization.JavaScriptSerializer();
+                        strRequestData = serializer.Serialize(objCred);
 
-                        strRequestData = serializer1.Serialize(objCred);
+                        string strRolesData = getServiceData("GetRoles", strRequestData);
 
-                        string retValue1 = getServiceData("GetRoles", strRequestData);
-
-                        if (retValue1 != string.Empty)
+                        if (strRolesData != string.Empty)
                         {
-                            RequestData objReq1 = JsonConvert.DeserializeObject<RequestData>(retValue1);
-                            if (objReq1.issuccess)
+                            RequestData objRoles = JsonConvert.DeserializeObject<RequestData>(strRolesData);
+                            if (objRoles.issuccess)
                             {
-                                foreach (var item in objReq1.PostData)
+                                foreach (var item in objRoles.PostData)
                                 {
                                     string[] stringRole = item.Value.Split(',');
 
@@ -571,17 +562,15 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                     }
                     else
                     {
-                        System.Web.Script.Serialization.JavaScriptSerializer serializer1 = new System.Web.Script.Serialization.JavaScriptSerializer();
+                        strRequestData = serializer.Serialize(objCred);
+                        string strRolesData = getServiceData("GetRoles", strRequestData);
 
-                        strRequestData = serializer1.Serialize(objCred);
-                        string retValue1 = getServiceData("GetRoles", strRequestData);
-
-                        if (retValue1 != string.Empty)
+                        if (strRolesData != string.Empty)
                         {
-                            RequestData objReq1 = JsonConvert.DeserializeObject<RequestData>(retValue1);
-                            if (objReq1.issuccess)
+                            RequestData objRoles = JsonConvert.DeserializeObject<RequestData>(strRolesData);
+                            if (objRoles.issuccess)
                             {
-                                foreach (var item in objReq1.PostData)
+                                foreach (var item in objRoles.PostData)
                                 {
                                     string[] stringRole = item.Value.Split(',');
 
@@ -614,12 +603,10 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                     }
 
                     //Getting admin data from database.
-                    List<CP_Admin> lstAdmin1 = new List<CP_Admin>();
-                    lstAdmin1 = getAdminData();
-                    objAdmin = new CP_Admin();
-                    if (lstAdmin1.Count > 0)
+                    List<CP_Admin> lstSavedAdmin = getAdminData();
+                    if (lstSavedAdmin.Count > 0)
                     {
-                        objAdmin = lstAdmin1.First();
+                        objAdmin = lstSavedAdmin.First();
                         this.ViewState["adminID"] = objAdmin.CP_AdminID;
                         txtRecordPerPage.Text = (objAdmin.RecordsPerPage == null || objAdmin.RecordsPerPage == string.Empty) ? "10" : objAdmin.RecordsPerPage;
 
@@ -850,14 +837,13 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
             try 
             {
                 connection.Open();
-                CP_Admin objAdmin = new CP_Admin();
                 string sqlQry = @"Select * from CP_Admin";
                 SqlCommand cmd = new SqlCommand(sqlQry, connection);
                 using (SqlDataReader sqlreader = cmd.ExecuteReader())
                 {
                     while (sqlreader.Read())
                     {
-                        objAdmin = new CP_Admin();
+                        CP_Admin objAdmin = new CP_Admin();
                         objAdmin.CP_AdminID = sqlreader["CP_AdminID"] is DBNull ? 0 : Convert.ToInt32(sqlreader["CP_AdminID"]);
                         objAdmin.PortalName = sqlreader["PortalName"] is DBNull ? "" : Convert.ToString(sqlreader["PortalName"]);
                         objAdmin.URL = sqlreader["URL"] is DBNull ? "" : Convert.ToString(sqlreader["URL"]);
@@ -1052,7 +1038,7 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
                 }
                 return strData;
             }
-            catch (Exception exx)
+            catch (Exception ex)
             {
                 return strData;
             }
@@ -1063,8 +1049,8 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin
         {
             string baseKey = "ENCRYPTION_KEY_PLACEHOLDER";
 
-            var enc1 = System.Security.Cryptography.SHA256.Create();
-            byte[] keyBytes = enc1.ComputeHash(System.Text.Encoding.ASCII.GetBytes(baseKey));
+            var sha256 = System.Security.Cryptography.SHA256.Create();
+            byte[] keyBytes = sha256.ComputeHash(System.Text.Encoding.ASCII.GetBytes(baseKey));
 
             byte[] iv = new byte[16];
             
