@@ -22,8 +22,7 @@ module() {
     cp $p/src/App_LocalResources/*.resx $d/App_LocalResources/
     [ ! -d $p/src/Assets ] || cp -r $p/src/Assets/. $d/Assets/
 }
-module CustomerPortal 001_CustomerPortal 001_CustomerPortal/src/CustomerPortal/Modules/CustomerPortal \
-    001_CustomerPortal/src/DesktopModules/Admin/CustomerPortal
+module CustomerPortal 001_CustomerPortal 001_CustomerPortal/src/CustomerPortal/Modules/CustomerPortal
 module CustomerPortalAdmin 002_Data 002_Data/src/CustomerPortalAdmin/Modules/CustomerPortalAdmin
 
 # Third-party assets, at the paths the controls register (ControlPath + "/Assets/...")
