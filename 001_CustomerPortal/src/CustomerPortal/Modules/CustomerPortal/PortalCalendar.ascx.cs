@@ -162,7 +162,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                     if (responseData != string.Empty)
                     {
-                        SetDisctionaryData(fieldList, responseData, true);
+                        SetDictionaryData(fieldList, responseData, true);
                         RequestData tempData = JsonConvert.DeserializeObject<RequestData>(responseData);
                         if (tempData.TotalRecord != null && tempData.TotalRecord != string.Empty)
                         {
@@ -222,7 +222,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             getCalendarData();
         }
 
-        private void SetDisctionaryData(string fieldList, string responseData, bool isListCall)
+        private void SetDictionaryData(string fieldList, string responseData, bool isListCall)
         {
             try
             {

@@ -41,7 +41,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 hideCalendarContent();
                 hideDashboardContent();
                 showArticleContent();
-                JavaScriptSerializer jSearializer = new JavaScriptSerializer();
+                JavaScriptSerializer jsSerializer = new JavaScriptSerializer();
                 List<KBArticle> listOfArticle = new List<KBArticle>();
                 List<Dictionary<string, List<PostData>>> objNavigationMenuData = JsonConvert.DeserializeObject<List<Dictionary<string, List<PostData>>>>(loginData.ResponseData);
                 List<PostData> listOfNavigation = new List<PostData>();
@@ -60,7 +60,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                     reqdata.Credential = credentials;
                     reqdata.Fields = "subject";
                     List<PostData> listOfSubject = new List<PostData>();
-                    string jsonApi = jSearializer.Serialize(reqdata);
+                    string jsonApi = jsSerializer.Serialize(reqdata);
                     string jsonResponse = getServiceData("savedata", jsonApi);
                     if (jsonResponse != string.Empty)
                     {
@@ -74,29 +74,29 @@ namespace CustomerPortal.Modules.CustomerPortal
                             List<LookUpWrapper> lookUpValues = JsonConvert.DeserializeObject<List<LookUpWrapper>>(responseFields);
                             string key = "";
                             string val = "";
-                            int pallet = 0;
+                            int attributeIndex = 0;
                             foreach (var data in lookUpValues)
                             {
                                 foreach (Attributes attr in data.Attributes)
                                 {
-                                    if (pallet == 0)
+                                    if (attributeIndex == 0)
                                     {
                                         key = attr.Value;
-                                        pallet = pallet + 1;
+                                        attributeIndex = attributeIndex + 1;
                                     }
-                                    else if (pallet == 1)
+                                    else if (attributeIndex == 1)
                                     {
                                         val = attr.Value;
-                                        pallet = pallet + 1;
+                                        attributeIndex = attributeIndex + 1;
                                     }
-                                    if (pallet == 2)
+                                    if (attributeIndex == 2)
                                     {
                                         ListItem item = new ListItem();
                                         item.Text = val;
                                         item.Value = key;
                                         item.Attributes.Add("OptionGroup", CultureInfo.CurrentCulture.TextInfo.ToTitleCase(data.LogicalName));
                                         ddl_Article_Category.Items.Add(item);
-                                        pallet = 0;
+                                        attributeIndex = 0;
                                     }
                                 }
                             }
@@ -121,12 +121,12 @@ namespace CustomerPortal.Modules.CustomerPortal
                 reqdatas.othersearch = new othersearching { othersearch_key = ddl_Article_Category.SelectedIndex == 0 ? "" : ddl_Article_Category.SelectedValue, othersearch_field = "subjectid" };
                 reqdatas.Credential = credentials;
                 reqdatas.Fields = lstfields;
-                string strJSON = jSearializer.Serialize(reqdatas);
+                string strJSON = jsSerializer.Serialize(reqdatas);
                 string respJSON = getServiceData("savedata", strJSON);
                 if (respJSON != string.Empty)
                 {
                     searchKeyWord = (searchKeyWord == null || searchKeyWord == string.Empty) ? "_" : searchKeyWord;
-                    SetDisctionaryData(lstfields, respJSON, true);
+                    SetDictionaryData(lstfields, respJSON, true);
                     RequestData reqData = JsonConvert.DeserializeObject<RequestData>(respJSON);
                     if (reqData.TotalRecord != null && reqData.TotalRecord != string.Empty)
                     {
@@ -147,20 +147,20 @@ namespace CustomerPortal.Modules.CustomerPortal
                         foreach (var record in listDicAllRecords)
                         {
                             KBArticle article = new KBArticle();
-                            string title = (string)(dynamic)record.Where(t => t.Key.Equals("title")).Select(t => t.Value).FirstOrDefault();
+                            string title = (string)record.Where(t => t.Key.Equals("title")).Select(t => t.Value).FirstOrDefault();
                             if (title != null && title != string.Empty)
                             {
                                 article.ArticleTitle = title;
-                                string date = (string)(dynamic)record.Where(t => t.Key.Equals("createdon")).Select(t => t.Value).FirstOrDefault();
+                                string date = (string)record.Where(t => t.Key.Equals("createdon")).Select(t => t.Value).FirstOrDefault();
                                 DateTime tDate = (date == null || date == "") ? DateTime.Now : Convert.ToDateTime(date);
           
                                 date = tDate.ToString(string.Format("{0} {1}", loginData.DateFormat, loginData.TimeFormat));
                                 article.ArticleCreatedDate = date;
-                                string content = (string)(dynamic)record.Where(t => t.Key.Equals("content")).Select(t => t.Value).FirstOrDefault();
+                                string content = (string)record.Where(t => t.Key.Equals("content")).Select(t => t.Value).FirstOrDefault();
                                 content = content == null ? "" : content;
                                 content = content.Replace("<base target=\"_blank\">", "");
                                 article.ArticleContent = content;
-                                string cat = (string)(dynamic)record.Where(t => t.Key.Equals("subjectid")).Select(t => t.Value).FirstOrDefault();
+                                string cat = (string)record.Where(t => t.Key.Equals("subjectid")).Select(t => t.Value).FirstOrDefault();
                                 cat = cat == null ? "" : cat;
                                 string ddlVal = "";
                                 foreach (ListItem li in ddl_Article_Category.Items)
@@ -218,17 +218,17 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             rptArticlePager.DataSource = pages;
             rptArticlePager.DataBind();
-            System.Web.UI.WebControls.Button lb = (System.Web.UI.WebControls.Button)global::CustomerPortal.Modules.CustomerPortal.Class.FindControlInRepeater.FindControl(rptArticlePager, "btnSelectLeftArticlePage");
+            System.Web.UI.WebControls.Button lbtnSelectLeftPage = (System.Web.UI.WebControls.Button)global::CustomerPortal.Modules.CustomerPortal.Class.FindControlInRepeater.FindControl(rptArticlePager, "btnSelectLeftArticlePage");
             if (pageCount > 1 && currentPage != 1)
             {
-                lb.Enabled = true;
-                lb.Style["display"] = "block";
-                lb.CommandArgument = string.Format("{0}##{1}", currentPage, searchKeyWord);
+                lbtnSelectLeftPage.Enabled = true;
+                lbtnSelectLeftPage.Style["display"] = "block";
+                lbtnSelectLeftPage.CommandArgument = string.Format("{0}##{1}", currentPage, searchKeyWord);
             }
             else
             {
-                lb.Enabled = false;
-                lb.Style["display"] = "none";
+                lbtnSelectLeftPage.Enabled = false;
+                lbtnSelectLeftPage.Style["display"] = "none";
             }
             System.Web.UI.WebControls.Button lbtnSelectRightPage = (System.Web.UI.WebControls.Button)global::CustomerPortal.Modules.CustomerPortal.Class.FindControlInRepeater.FindControl(rptArticlePager, "btnSelectRightArticlePage");
             if (pageCount > 1 && currentPage != pageCount)
@@ -274,14 +274,13 @@ namespace CustomerPortal.Modules.CustomerPortal
             try
             {
                 cnHDCustomer.Open();
-                CP_Role objRole = new CP_Role();
                 string query = "Select * from CP_Role";
                 SqlCommand cmd = new SqlCommand(query, cnHDCustomer);
                 using (SqlDataReader oReader = cmd.ExecuteReader())
                 {
                     while (oReader.Read())
                     {
-                        objRole = new CP_Role();
+                        CP_Role objRole = new CP_Role();
                         objRole.CP_RoleID = oReader["CP_RoleID"] is DBNull ? 0 : Convert.ToInt32(oReader["CP_RoleID"]);
                         objRole.RoleCode = oReader["RoleCode"] is DBNull ? "" : Convert.ToString(oReader["RoleCode"]);
                         objRole.LoginJSON = oReader["LoginJSON"] is DBNull ? "" : Convert.ToString(oReader["LoginJSON"]);
@@ -304,14 +303,13 @@ namespace CustomerPortal.Modules.CustomerPortal
             try
             {
                 cnHDCustomer.Open();
-                CP_Admin obj = new CP_Admin();
                 string query = "Select * from CP_Admin";
                 SqlCommand cmd = new SqlCommand(query, cnHDCustomer);
                 using (SqlDataReader oReader = cmd.ExecuteReader())
                 {
                     while (oReader.Read())
                     {
-                        obj = new CP_Admin();
+                        CP_Admin obj = new CP_Admin();
                         obj.CP_AdminID = oReader["CP_AdminID"] is DBNull ? 0 : Convert.ToInt32(oReader["CP_AdminID"]);
                         obj.PortalName = oReader["PortalName"] is DBNull ? "" : Convert.ToString(oReader["PortalName"]);
                         obj.URL = oReader["URL"] is DBNull ? "" : Convert.ToString(oReader["URL"]);
@@ -364,8 +362,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             startLoading();
             if (rptMainTable.Items.Count > 0 || (this.ViewState["isSearchRunning"] != null && Convert.ToBoolean(this.ViewState["isSearchRunning"])))
             {
-                string searchKey = string.Empty;
-                searchKey = txtSearchName.Text.Trim();
+                string searchKey = txtSearchName.Text.Trim();
                 string name = Convert.ToString(Session["modulename"]);
                 if (name != null && name != string.Empty)
                 {

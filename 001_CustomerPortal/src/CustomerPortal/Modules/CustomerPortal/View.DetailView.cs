@@ -122,21 +122,21 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                                 foreach (var item in obj.Values)
                                 {
-                                    var k = (from t in item
-                                             select t.Key).FirstOrDefault();
-                                    var j = (from t in item
-                                             select t.Value).FirstOrDefault();
-                                    dopObj.fieldOptions.Add(k, j);
+                                    var optionName = (from t in item
+                                                      select t.Key).FirstOrDefault();
+                                    var optionValue = (from t in item
+                                                       select t.Value).FirstOrDefault();
+                                    dopObj.fieldOptions.Add(optionName, optionValue);
                                 }
                                 listOfOptions.Add(dopObj);
                             }
                         }
-                        var rs = JsonConvert.DeserializeObject<PanelWrapper>(panelLayout);
-                        var devDataWrapper = this.createDiv("div_Details_Wrapper", "scp-form scp-form-2-col", "detailPlaceHolder");
-                        foreach (KeyValuePair<string, PanelList> panels in rs.panels)
+                        var panelWrapper = JsonConvert.DeserializeObject<PanelWrapper>(panelLayout);
+                        this.createDiv("div_Details_Wrapper", "scp-form scp-form-2-col", "detailPlaceHolder");
+                        foreach (KeyValuePair<string, PanelList> panels in panelWrapper.panels)
                         {
-                            var devPanelWrapper = this.createDiv("div_Detail_Panel_" + panels.Key, "panel " + panels.Key + " scp-dtl-panel", "div_Details_Wrapper");
-                            var devPanelALLTitle = this.createDiv("div_Detail_ColTitle_" + panels.Key, "scp-col-12 panel-title", "div_Detail_Panel_" + panels.Key);
+                            this.createDiv("div_Detail_Panel_" + panels.Key, "panel " + panels.Key + " scp-dtl-panel", "div_Details_Wrapper");
+                            this.createDiv("div_Detail_ColTitle_" + panels.Key, "scp-col-12 panel-title", "div_Detail_Panel_" + panels.Key);
                             this.createSpan("span_Detail_ColTitle_" + panels.Key, "panel_name", panels.Value.lable_value, "div_Detail_ColTitle_" + panels.Key);
                             foreach (var panelRows in panels.Value.rows)
                             {
@@ -147,7 +147,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         if (panelrow == null || panelrow.type == null)
                                             continue;
 
-                                        var devPanelALLWrapper = this.createDiv("div_Detail_Col_" + panelrow.name, "scp-col-6  panel-left-label", "div_Detail_Panel_" + panels.Key);
+                                        this.createDiv("div_Detail_Col_" + panelrow.name, "scp-col-6  panel-left-label", "div_Detail_Panel_" + panels.Key);
                                         if (panelrow.label_value == null)
                                         {
                                             this.createHTMLLabel("label_Detail_Col_" + panelrow.name, "", panelrow.label_value, "div_Detail_Col_" + panelrow.name);
@@ -184,11 +184,11 @@ namespace CustomerPortal.Modules.CustomerPortal
                             foreach (KeyValuePair<string, PanelList> panels in refPanel.panels)
                             {
                                 string moduleName = loginData.ListOfLayoutData.Where(t => t.DisplayType == "DetailView" && t.ModuleCode == moduleCode && t.HaveMasterDetail).Select(t => t.ReferenceEntity).FirstOrDefault();
-                                CRMCredential c = new CRMCredential();
-                                c.Username = objAdmin.UserName;
-                                c.Password = objAdmin.Password;
-                                c.Uri = objAdmin.URL;
-                                c.Contactid = Convert.ToString(Session["ContactId"]);
+                                CRMCredential credential = new CRMCredential();
+                                credential.Username = objAdmin.UserName;
+                                credential.Password = objAdmin.Password;
+                                credential.Uri = objAdmin.URL;
+                                credential.Contactid = Convert.ToString(Session["ContactId"]);
 
                                 List<PostData> postData = new List<PostData>();
                                 postData.Add(new PostData
@@ -202,26 +202,23 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 requestData.DataRequest = "data";
                                 requestData.DisplayType = "detail";
                                 requestData.PostData = postData;
-                                requestData.Credential = c;
-                                string fieldsList = string.Empty;
-                                fieldsList = loginData.ListOfLayoutData.Where(t => t.DisplayType == "DetailView" && t.ModuleCode == moduleCode && t.HaveMasterDetail).Select(t => t.RefFields).FirstOrDefault();
+                                requestData.Credential = credential;
+                                string fieldsList = loginData.ListOfLayoutData.Where(t => t.DisplayType == "DetailView" && t.ModuleCode == moduleCode && t.HaveMasterDetail).Select(t => t.RefFields).FirstOrDefault();
                                 requestData.Fields = fieldsList;
 
-                                string[] arrFieldValue = fieldsList.Split(new char[] { ';' })[0].Split(new char[] { ',' });
+                                string[] arrFieldName = fieldsList.Split(new char[] { ';' })[0].Split(new char[] { ',' });
                                 string[] arrFieldDataType = fieldsList.Split(new char[] { ';' })[1].Split(new char[] { ',' });
 
                                 Dictionary<String, object> dicFieldValues = new Dictionary<string, object>();
-                                for (int j = 0; j < arrFieldValue.Length; j++)
+                                for (int j = 0; j < arrFieldName.Length; j++)
                                 {
-                                    dicFieldValues.Add(arrFieldValue[j], arrFieldDataType[j]);
+                                    dicFieldValues.Add(arrFieldName[j], arrFieldDataType[j]);
                                 }
 
 
                                 JavaScriptSerializer serializer = new JavaScriptSerializer();
-                                String savedata = string.Empty;
-                                savedata = serializer.Serialize(requestData);
-                                string response = string.Empty;
-                                response = getServiceData("savedata", savedata);
+                                String savedata = serializer.Serialize(requestData);
+                                string response = getServiceData("savedata", savedata);
 
                                 if (response != string.Empty)
                                 {
@@ -230,17 +227,17 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     {
                                         break;
                                     }
-                                    var devPanelWrapper = this.createDiv("div_Detail_Panel_line_items", "panel line_items scp-dtl-panel", "div_Details_Wrapper");
-                                    var devPanelALLTitle = this.createDiv("div_Detail_ColTitle_line_items", "scp-col-12 panel-title", "div_Detail_Panel_line_items");
+                                    this.createDiv("div_Detail_Panel_line_items", "panel line_items scp-dtl-panel", "div_Details_Wrapper");
+                                    this.createDiv("div_Detail_ColTitle_line_items", "scp-col-12 panel-title", "div_Detail_Panel_line_items");
                                     this.createSpan("span_Detail_ColTitle_line_items", "panel_name", "Line Items", "div_Detail_ColTitle_line_items");
-                                    var devPanelALDiv = this.createDiv("div_Detail_Panel_line_items_table", "tbl-responsive", "div_Detail_Panel_line_items");
+                                    this.createDiv("div_Detail_Panel_line_items_table", "tbl-responsive", "div_Detail_Panel_line_items");
 
                                     TableHeaderRow trow = new TableHeaderRow();
                                     trow.CssClass = "row main-col";
 
                                     var panelRows = panels.Value.rows;
 
-                                    TableHeaderCell tEmptyCell = new TableHeaderCell();
+                                    TableHeaderCell headerCell;
            
 
                                     foreach (var panelRow in panelRows)
@@ -249,16 +246,16 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         {
                                             if (count == 1)
                                             {
-                                                tEmptyCell = new TableHeaderCell();
-                                                tEmptyCell.Text = "Product";
-                                                trow.Cells.Add(tEmptyCell);
+                                                headerCell = new TableHeaderCell();
+                                                headerCell.Text = "Product";
+                                                trow.Cells.Add(headerCell);
                                                 count++;
                                                 break;
                                             }
 
-                                            tEmptyCell = new TableHeaderCell();
-                                            tEmptyCell.Text = panelCol.label_value;
-                                            trow.Cells.Add(tEmptyCell);
+                                            headerCell = new TableHeaderCell();
+                                            headerCell.Text = panelCol.label_value;
+                                            trow.Cells.Add(headerCell);
 
                                         }
                                         count++;
@@ -277,10 +274,10 @@ namespace CustomerPortal.Modules.CustomerPortal
                                             currencyCode = currencyCode == null ? "" : currencyCode;
                                         }
 
-                                        SetDisctionaryData(fieldsList, response, false);
+                                        SetDictionaryData(fieldsList, response, false);
                                         //bind
-                                        TableRow tr = new TableRow();
-                                        TableCell tc = new TableCell();
+                                        TableRow tr;
+                                        TableCell tc;
                                         double totalLineSubTotal = 0;
                                         {
                                             double totalLineDisc = 0;
@@ -294,28 +291,28 @@ namespace CustomerPortal.Modules.CustomerPortal
                                                         tr = new TableRow();
                                                         tc = new TableCell();
                                                         tc.Text = HttpUtility.HtmlEncode((from t in temp
-                                                                   where t.Key.Equals(arrFieldValue[0])
+                                                                   where t.Key.Equals(arrFieldName[0])
                                                                    select t.Value).FirstOrDefault());
                                                         if (tc.Text == null || tc.Text == string.Empty)
                                                         {
                                                             tc.Text = HttpUtility.HtmlEncode((from t in temp
-                                                                       where t.Key.Equals(arrFieldValue[1])
+                                                                       where t.Key.Equals(arrFieldName[1])
                                                                        select t.Value).FirstOrDefault());
                                                         }
 
                                                         tr.Cells.Add(tc);
 
-                                                        for (var i = 2; i < arrFieldValue.Length; i++)
+                                                        for (var i = 2; i < arrFieldName.Length; i++)
                                                         {
                                                             tc = new TableCell();
-                                                            string temResponse = (from t in temp
-                                                                               where t.Key.Equals(arrFieldValue[i])
+                                                            string cellText = (from t in temp
+                                                                               where t.Key.Equals(arrFieldName[i])
                                                                                select t.Value).FirstOrDefault();
-                                                            if (temResponse == null)
+                                                            if (cellText == null)
                                                             {
-                                                                temResponse = "-";
+                                                                cellText = "-";
                                                             }
-                                                            tc.Text = HttpUtility.HtmlEncode(temResponse);
+                                                            tc.Text = HttpUtility.HtmlEncode(cellText);
                                                             tr.Cells.Add(tc);
 
                                                         }
@@ -409,11 +406,11 @@ namespace CustomerPortal.Modules.CustomerPortal
                     {
                         div_Note_Wrapper.Style.Add("display", "block");
 
-                        CRMCredential c = new CRMCredential();
-                        c.Username = objAdmin.UserName;
-                        c.Password = objAdmin.Password;
-                        c.Uri = objAdmin.URL;
-                        c.Contactid = Convert.ToString(Session["ContactId"]);
+                        CRMCredential credential = new CRMCredential();
+                        credential.Username = objAdmin.UserName;
+                        credential.Password = objAdmin.Password;
+                        credential.Uri = objAdmin.URL;
+                        credential.Contactid = Convert.ToString(Session["ContactId"]);
 
                         List<PostData> postData = new List<PostData>();
                         postData.Add(new PostData
@@ -427,7 +424,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                         requestData.ModuleCode = "annotation";
                         requestData.DataRequest = "data";
                         requestData.DisplayType = "detail";
-                        requestData.Credential = c;
+                        requestData.Credential = credential;
                         requestData.Fields = fieldsList;
                         requestData.PostData = postData;
 

@@ -90,8 +90,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             {
                 startLoading();
 
-                var profileLayout = string.Empty;
-                profileLayout = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == "contact").Select(t => t.Layout).FirstOrDefault();
+                var profileLayout = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == "contact").Select(t => t.Layout).FirstOrDefault();
 
                 if (profileLayout != null && profileLayout != string.Empty)
                 {
@@ -105,11 +104,11 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                     ListOfPostData.Add(pdata);
 
-                    foreach (var spanel in data.panels)
+                    foreach (var panel in data.panels)
                     {
-                        foreach (var panel in spanel.Value.rows)
+                        foreach (var row in panel.Value.rows)
                         {
-                            foreach (PanelField field in panel)
+                            foreach (PanelField field in row)
                             {
                                 if (field != null && field.type != null && field.type.ToLower() != "customer")
                                 {
@@ -120,12 +119,12 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         if (field.lookup_entity != null && field.lookup_entity != "")
                                         {
                                             string[] lstlookupentity = field.lookup_entity.Split(',');
-                                            int globallookupentitySucc = 0;
+                                            int accessibleEntityCount = 0;
                                             foreach (string lookupentity in lstlookupentity)
                                             {
                                                 if (globalAccessibleModules.Contains(lookupentity.Trim().ToLower()))
                                                 {
-                                                    globallookupentitySucc = globallookupentitySucc + 1;
+                                                    accessibleEntityCount = accessibleEntityCount + 1;
                                                     if (value == "")
                                                     {
                                                         value = lookupentity;
@@ -136,7 +135,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                                     }
                                                 }
                                             }
-                                            if (globallookupentitySucc == 0)
+                                            if (accessibleEntityCount == 0)
                                             {
                                                 continue;
                                             }
@@ -457,12 +456,12 @@ namespace CustomerPortal.Modules.CustomerPortal
         public string EncryptString(string plainText)
         {
             string key = System.Web.Configuration.WebConfigurationManager.AppSettings["PortalEncryptionKey"];
-            byte[] EncryptKey = { };
+            byte[] EncryptKey;
             SHA256 sha256 = SHA256.Create();
             EncryptKey = sha256.ComputeHash(Encoding.ASCII.GetBytes(key));
 
             byte[] iv = new byte[16];
-            byte[] array;
+            byte[] encrypted;
 
             using (Aes aesAlg = Aes.Create())
             {
@@ -482,7 +481,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 byte[] toEncrypt = Encoding.UTF8.GetBytes(plainText);
                                 cryptoStream.Write(toEncrypt, 0, toEncrypt.Length);
                                 cryptoStream.FlushFinalBlock();
-                                array = memoryStream.ToArray();
+                                encrypted = memoryStream.ToArray();
                             }
                         }
                     }
@@ -493,7 +492,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                     }
             }
 
-            return Convert.ToBase64String(array, 0, array.Length);
+            return Convert.ToBase64String(encrypted, 0, encrypted.Length);
         }
 
     }

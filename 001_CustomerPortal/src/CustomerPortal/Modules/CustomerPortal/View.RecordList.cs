@@ -65,7 +65,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             JavaScriptSerializer js = new JavaScriptSerializer();
             string sRequest = js.Serialize(dataReq);
 
-            SetDisctionaryData(tblFields, getServiceData("savedata", sRequest), true);
+            SetDictionaryData(tblFields, getServiceData("savedata", sRequest), true);
         }
 
         #endregion
@@ -409,7 +409,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                 if (jsonOut != string.Empty)
                 {
-                    SetDisctionaryData(listFields, jsonOut, true);
+                    SetDictionaryData(listFields, jsonOut, true);
 
                     RequestData request = JsonConvert.DeserializeObject<RequestData>(jsonOut);
 

@@ -34,12 +34,12 @@ namespace CustomerPortal.Modules.CustomerPortal
             try
             {
                 dicAllFields = new Dictionary<string, object>();
-                CRMCredential quer = new CRMCredential();
-                quer.Username = objAdmin.UserName;
-                quer.Password = objAdmin.Password;
-                quer.Uri = objAdmin.URL;
+                CRMCredential credential = new CRMCredential();
+                credential.Username = objAdmin.UserName;
+                credential.Password = objAdmin.Password;
+                credential.Uri = objAdmin.URL;
 
-                quer.Contactid = Convert.ToString(Session["ContactId"]);
+                credential.Contactid = Convert.ToString(Session["ContactId"]);
                 List<PostData> postData = new List<PostData>();
 
                 if(moduleCode == "contact")
@@ -60,7 +60,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 requestData.DataRequest = "data";
                 requestData.DisplayType = "detail";
                 requestData.PostData = postData;
-                requestData.Credential = quer;
+                requestData.Credential = credential;
                 var fields = string.Empty;
                 if(isViewCall)
                 {
@@ -74,14 +74,14 @@ namespace CustomerPortal.Modules.CustomerPortal
                 requestData.Fields = fields;
 
 
-                var fKey = fields.Split(';')[0].Split(',');
-                var fValue = fields.Split(';')[1].Split(',');
+                var fieldNames = fields.Split(';')[0].Split(',');
+                var fieldDataTypes = fields.Split(';')[1].Split(',');
                 Dictionary<string, dynamic> dicField = new Dictionary<string, dynamic>();
-                for(int i=0; i<fKey.Length; i++)
+                for(int i=0; i<fieldNames.Length; i++)
                 {
-                    if(!dicField.Keys.Contains(fKey[i]))
+                    if(!dicField.Keys.Contains(fieldNames[i]))
                     {
-                       dicField.Add(fKey[i], fValue[i]);
+                       dicField.Add(fieldNames[i], fieldDataTypes[i]);
 
                     }
                 }
@@ -90,9 +90,9 @@ namespace CustomerPortal.Modules.CustomerPortal
 
 
                 JavaScriptSerializer js = new JavaScriptSerializer();
-                string abc = js.Serialize(requestData);
+                string jsonRequest = js.Serialize(requestData);
 
-                var strResult = getServiceData("savedata", abc);
+                var strResult = getServiceData("savedata", jsonRequest);
                 if (strResult != string.Empty)
                 {
                     RequestData requestDetail = JsonConvert.DeserializeObject<RequestData>(strResult);
@@ -137,7 +137,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         }
                                         else
                                         {
-                                            var txtBox = (TextBox)(moduleCode == "contact"?mainPlaceHolder:mainPlaceHolder).FindControl("txt_" + item.Key);
+                                            var txtBox = (TextBox)mainPlaceHolder.FindControl("txt_" + item.Key);
                                             txtBox.Text = Convert.ToString(dicField[item.Key]) ?? "";
 
                                             if ((moduleCode == "contact" && (item.Key == "new_username")) || (item.Key == "emailaddress1"))
@@ -154,17 +154,17 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                                     break;
                                 case FieldDataTypesLower.MONEY:
-                                    string abcd = requestDetail.Currency;
-                                    List<LookUpWrapper> lstCurrency = JsonConvert.DeserializeObject<List<LookUpWrapper>>(abcd);
+                                    string currency = requestDetail.Currency;
+                                    List<LookUpWrapper> lstCurrency = JsonConvert.DeserializeObject<List<LookUpWrapper>>(currency);
                                     if (lstCurrency != null)
                                     {
-                                        abcd = lstCurrency[0].Attributes.Where(t => t.Key.Equals("currencysymbol")).Select(t => t.Value).FirstOrDefault();
+                                        currency = lstCurrency[0].Attributes.Where(t => t.Key.Equals("currencysymbol")).Select(t => t.Value).FirstOrDefault();
 
 
-                                        if (abcd != null)
+                                        if (currency != null)
                                         {
                                             var data = lstFormattedValue.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
-                                            dicField[item.Key] = data.Replace(abcd, "");
+                                            dicField[item.Key] = data.Replace(currency, "");
                                         }
                                         else
                                         {
@@ -189,9 +189,9 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     }
                                     else
                                     {
-                                        var TxtBox2 = (TextBox)mainPlaceHolder.FindControl("txt_" + item.Key);
-                                        TxtBox2.Text = Convert.ToString(dicField[item.Key]) ?? "";
-                                        TxtBox2.Enabled = checkIfEditable(item.Key);
+                                        var txtBox = (TextBox)mainPlaceHolder.FindControl("txt_" + item.Key);
+                                        txtBox.Text = Convert.ToString(dicField[item.Key]) ?? "";
+                                        txtBox.Enabled = checkIfEditable(item.Key);
                                     }
 
 
@@ -199,7 +199,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                                 case FieldDataTypesLower.BOOLEAN:
                                     dicField[item.Key] = item.Value;
-                                    var ddlBox2 = (CheckBoxList)(moduleCode == "contact" ? mainPlaceHolder : mainPlaceHolder).FindControl("check_" + item.Key);
+                                    var chkBoolean = (CheckBoxList)mainPlaceHolder.FindControl("check_" + item.Key);
                                     if (dicField[item.Key] != null && Convert.ToString(dicField[item.Key]) != string.Empty)
                                     {
                                         if (isViewCall)
@@ -215,13 +215,13 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         {
                                             if (item.Value != null && Convert.ToBoolean(item.Value) == true)
                                             {
-                                                foreach (ListItem liListItem in ddlBox2.Items)
+                                                foreach (ListItem liListItem in chkBoolean.Items)
                                                 {
 
                                                     liListItem.Selected = true;
                                                 }
                                             }
-                                            ddlBox2.Enabled = checkIfEditable(item.Key);
+                                            chkBoolean.Enabled = checkIfEditable(item.Key);
                                         }
 
                                     }
@@ -248,10 +248,10 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         {
                                             try
                                             {
-                                                var TxtBox2 = (TextBox)mainPlaceHolder.FindControl("txtDate_" + item.Key);
+                                                var txtBox = (TextBox)mainPlaceHolder.FindControl("txtDate_" + item.Key);
                                                 DateTime dt = Convert.ToDateTime(dicField[item.Key]);
-                                                TxtBox2.Text = dt.ToString("MM/dd/yyyy HH:mm", CultureInfo.InvariantCulture);
-                                                TxtBox2.Enabled = checkIfEditable(item.Key);
+                                                txtBox.Text = dt.ToString("MM/dd/yyyy HH:mm", CultureInfo.InvariantCulture);
+                                                txtBox.Enabled = checkIfEditable(item.Key);
                                             }catch(Exception ex)
                                             {
 
@@ -280,10 +280,10 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         }
                                         else
                                         {
-                                            var dllLabel = (DropDownList)(moduleCode == "contact" ? mainPlaceHolder : mainPlaceHolder).FindControl("ddl_" + item.Key);
-                                            if (dllLabel != null)
+                                            var ddl = (DropDownList)mainPlaceHolder.FindControl("ddl_" + item.Key);
+                                            if (ddl != null)
                                             {
-                                                foreach (ListItem item2 in dllLabel.Items)
+                                                foreach (ListItem item2 in ddl.Items)
                                                 { 
                                                     if (item2.Value.Contains(dicField[item.Key] + "##"))
                                                     {
@@ -291,7 +291,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                                             break;
                                                     }
                                                 }
-                                                dllLabel.Enabled = checkIfEditable(item.Key);
+                                                ddl.Enabled = checkIfEditable(item.Key);
                                             }
                                         }
                                     }
@@ -314,10 +314,10 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         }
                                         else
                                         {
-                                            var dllLabel = (DropDownList)(moduleCode == "contact" ? mainPlaceHolder : mainPlaceHolder).FindControl("ddl_" + item.Key);
-                                            if (dllLabel != null)
+                                            var ddl = (DropDownList)mainPlaceHolder.FindControl("ddl_" + item.Key);
+                                            if (ddl != null)
                                             {
-                                                foreach(ListItem item2 in dllLabel.Items)
+                                                foreach(ListItem item2 in ddl.Items)
                                             {
                                                 if(item2.Value.Contains(dicField[item.Key] + "##"))
                                                 {
@@ -325,7 +325,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                                         break;
                                                         }
                                             }
-                                                dllLabel.Enabled = checkIfEditable(item.Key);
+                                                ddl.Enabled = checkIfEditable(item.Key);
                                             }
                                         }
                                     }
@@ -357,11 +357,11 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         }
                                         else
                                         {
-                                            var dllLabel = (DropDownList)(moduleCode == "contact" ? mainPlaceHolder : mainPlaceHolder).FindControl("ddl_" + item.Key);
-                                            if (dllLabel != null)
+                                            var ddl = (DropDownList)mainPlaceHolder.FindControl("ddl_" + item.Key);
+                                            if (ddl != null)
                                             {
-                                                dllLabel.SelectedIndex = dllLabel.Items.IndexOf(dllLabel.Items.FindByValue(dicField[item.Key]));
-                                                dllLabel.Enabled = checkIfEditable(item.Key);
+                                                ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByValue(dicField[item.Key]));
+                                                ddl.Enabled = checkIfEditable(item.Key);
                                             }
                                         }
                                     }

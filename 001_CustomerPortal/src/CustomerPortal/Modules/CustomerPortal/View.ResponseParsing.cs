@@ -29,37 +29,37 @@ namespace CustomerPortal.Modules.CustomerPortal
 {
     public partial class View : CustomerPortalModuleBase, IActionable
     {
-        private void SetDisctionaryData(string fieldList, string responseData, bool isListCall)
+        private void SetDictionaryData(string fieldList, string responseData, bool isListCall)
         {
             try
             {
                 listDicAllRecords = new List<Dictionary<string, object>>();
 
                 var fieldListArr = fieldList.Split(';');
-                var keyAttributes = fieldListArr[0].Split(',');
-                var keyAttributesEdit = fieldListArr[1].Split(',');
+                var fieldNames = fieldListArr[0].Split(',');
+                var fieldDataTypes = fieldListArr[1].Split(',');
 
                 var requestData = JsonConvert.DeserializeObject<RequestData>(responseData);
-                var serializeObject = JsonConvert.DeserializeObject<List<EditValueFields>>(requestData.ResponseData);
+                var records = JsonConvert.DeserializeObject<List<EditValueFields>>(requestData.ResponseData);
 
                 string fieldType = string.Empty;
-                foreach (EditValueFields record in serializeObject)
+                foreach (EditValueFields record in records)
                 {
                     dicAllFields = new Dictionary<string, object>();
-                    var tmpFront = new Dictionary<string, dynamic>();
+                    var recordFields = new Dictionary<string, dynamic>();
 
-                    for (var index = 0; index < keyAttributes.Length; index++)
+                    for (var index = 0; index < fieldNames.Length; index++)
                     {
-                        if (!tmpFront.Keys.Contains(keyAttributes[index]))
+                        if (!recordFields.Keys.Contains(fieldNames[index]))
                         {
-                            tmpFront.Add(keyAttributes[index], keyAttributesEdit[index]);
+                            recordFields.Add(fieldNames[index], fieldDataTypes[index]);
                         }
                     }
 
                     var formattedValues = record.FormattedValues;
                     foreach (var item in record.Attributes)
                     {
-                        fieldType = tmpFront.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
+                        fieldType = recordFields.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
                         if (fieldType != null && fieldType != string.Empty)
                         {
                             var parsedData = (FieldDataTypesLower)Enum.Parse(typeof(FieldDataTypesLower), fieldType.ToUpper());
@@ -69,7 +69,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 case FieldDataTypesLower.DECIMAL:
                                 case FieldDataTypesLower.DOUBLE:
                                 case FieldDataTypesLower.INTEGER:
-                                    tmpFront[item.Key] = Convert.ToString(item.Value);
+                                    recordFields[item.Key] = Convert.ToString(item.Value);
                                     break;
 
                                 case FieldDataTypesLower.STRING:
@@ -81,28 +81,28 @@ namespace CustomerPortal.Modules.CustomerPortal
                                             convertedValue = convertedValue.Substring(0, 100);
                                             convertedValue += "...";
                                         }
-                                        tmpFront[item.Key] = convertedValue;
+                                        recordFields[item.Key] = convertedValue;
                                     }
                                     break;
 
                                 case FieldDataTypesLower.BOOLEAN:
-                                    tmpFront[item.Key] = formattedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
-                                    tmpFront[item.Key] = tmpFront[item.Key] == null ? item.Value : tmpFront[item.Key];
+                                    recordFields[item.Key] = formattedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
+                                    recordFields[item.Key] = recordFields[item.Key] == null ? item.Value : recordFields[item.Key];
                                     break;
 
                                 case FieldDataTypesLower.DATETIME:
-                                    tmpFront[item.Key] = formattedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
+                                    recordFields[item.Key] = formattedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
                                     break;
 
                                 case FieldDataTypesLower.CUSTOMER:
                                 case FieldDataTypesLower.LOOKUP:
                                 case FieldDataTypesLower.OWNER:
                                     var lookupValue = JsonConvert.DeserializeObject<LookUpWrapper>(Convert.ToString(item.Value));
-                                    tmpFront[item.Key] = Convert.ToString(lookupValue.Name);
+                                    recordFields[item.Key] = Convert.ToString(lookupValue.Name);
                                     break;
 
                                 case FieldDataTypesLower.MONEY:
-                                    tmpFront[item.Key] = formattedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
+                                    recordFields[item.Key] = formattedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
                                     break;
 
                                 case FieldDataTypesLower.STATE:
@@ -110,24 +110,24 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 case FieldDataTypesLower.PICKLIST:
                                     if (isListCall)
                                     {
-                                        tmpFront[item.Key] = formattedValues.Where(t => t.Key.Equals(item.Key.Trim())).Select(t => t.Value).FirstOrDefault();
+                                        recordFields[item.Key] = formattedValues.Where(t => t.Key.Equals(item.Key.Trim())).Select(t => t.Value).FirstOrDefault();
                                     }
                                     else
                                     {
                                         var partyLstRes = JsonConvert.DeserializeObject<PartyListValue>(Convert.ToString(item.Value));
-                                        tmpFront[item.Key] = Convert.ToString(partyLstRes.Value);
+                                        recordFields[item.Key] = Convert.ToString(partyLstRes.Value);
                                     }
                                     break;
 
                                 case FieldDataTypesLower.PARTYLIST:
                                     if (isListCall)
                                     {
-                                        tmpFront[item.Key] = requestData.PartyListData.Where(t => t.FieldKey.Equals(item.Key.Trim()) && t.RecordId.Equals(record.Id.Trim()))
+                                        recordFields[item.Key] = requestData.PartyListData.Where(t => t.FieldKey.Equals(item.Key.Trim()) && t.RecordId.Equals(record.Id.Trim()))
                                             .Select(t => t.PartyName).FirstOrDefault();
                                     }
                                     else
                                     {
-                                        tmpFront[item.Key] = requestData.PartyListData.Where(t => t.FieldKey.Equals(item.Key.Trim()))
+                                        recordFields[item.Key] = requestData.PartyListData.Where(t => t.FieldKey.Equals(item.Key.Trim()))
                                         .Select(t => t.RecordId).FirstOrDefault();
                                     }
                                     break;
@@ -135,21 +135,21 @@ namespace CustomerPortal.Modules.CustomerPortal
                             continue;
                         }
 
-                        if (!tmpFront.Keys.Contains(item.Key))
+                        if (!recordFields.Keys.Contains(item.Key))
                         {
                             if (item.Key.Equals("createdon"))
                             {
-                                tmpFront.Add(item.Key, record.FormattedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault());
+                                recordFields.Add(item.Key, record.FormattedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault());
                             }
                             else
                             {
-                                tmpFront.Add(item.Key, item.Value);
+                                recordFields.Add(item.Key, item.Value);
                             }
                         }
                     }
 
-                    tmpFront.Add("recordID", record.Id);
-                    foreach (var item in tmpFront)
+                    recordFields.Add("recordID", record.Id);
+                    foreach (var item in recordFields)
                     {
                         if (item.Value != null)
                         {

@@ -300,7 +300,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 }
                             }
 
-                            SetDisctionaryData(fields, responseValue, true);
+                            SetDictionaryData(fields, responseValue, true);
                             appRecords = JsonConvert.DeserializeObject<RequestData>(responseValue);
                             int totalCount = 0;
                             if (appRecords.TotalRecord != null && appRecords.TotalRecord != string.Empty)
