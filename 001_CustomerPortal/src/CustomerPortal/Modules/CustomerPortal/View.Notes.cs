@@ -92,8 +92,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 txtPostBackValue.Text = "0";
                 String NoteSubject = string.Empty;
                 String NoteText = string.Empty;
-                String fileNameDlfield = string.Empty;
-                String documentBody = string.Empty;
+                String uploadFileName = string.Empty;
 
 
                 TextBox subjectTextbox = (TextBox)noteAddPlaceholder.FindControl("txt_subject");
@@ -102,17 +101,17 @@ namespace CustomerPortal.Modules.CustomerPortal
                 TextBox noteTextbox = (TextBox)noteAddPlaceholder.FindControl("txt_notetext");
                 NoteText = noteTextbox == null ? "" : noteTextbox.Text;
                 TextBox txt_filename = (TextBox)noteAddPlaceholder.FindControl("txt_filename");
-                fileNameDlfield = ((FileUpload)noteAddPlaceholder.FindControl("fileUpload_documentbody")).FileName.Split('\\').Last();
+                uploadFileName = ((FileUpload)noteAddPlaceholder.FindControl("fileUpload_documentbody")).FileName.Split('\\').Last();
                 if (txt_filename != null)
                     txt_filename.Text.Trim();
                 FileUpload documentbodyUpload = (FileUpload)noteAddPlaceholder.FindControl("fileUpload_documentbody");
                 bool HasFile = documentbodyUpload.HasFile;
                 byte[] documentFile = documentbodyUpload.FileBytes;
-                long doccumentFileSize = 0;
+                long documentFileSize = 0;
 
                 if (HasFile)
                 {
-                    doccumentFileSize = documentbodyUpload.PostedFile.ContentLength;
+                    documentFileSize = documentbodyUpload.PostedFile.ContentLength;
                 }
 
                 
@@ -121,10 +120,10 @@ namespace CustomerPortal.Modules.CustomerPortal
                 credentials.Username = objAdmin.UserName;
                 credentials.Password = objAdmin.Password;
                 credentials.Uri = objAdmin.URL;
-                var serializer1 = new JavaScriptSerializer();
-                string serializedJson1 = serializer1.Serialize(credentials);
+                var credentialsSerializer = new JavaScriptSerializer();
+                string credentialsJson = credentialsSerializer.Serialize(credentials);
 
-                string filePermissionData = getServiceData("GetFilePermissions", serializedJson1);
+                string filePermissionData = getServiceData("GetFilePermissions", credentialsJson);
                 string moduledisplayname = getModuleDisplayName();
                 if (filePermissionData != string.Empty)
                 {
@@ -138,13 +137,13 @@ namespace CustomerPortal.Modules.CustomerPortal
                             blockedFile.Add(fileExtension);
                         }
 
-                        if(doccumentFileSize > Convert.ToInt64(filerep.MaxFileSize))
+                        if(documentFileSize > Convert.ToInt64(filerep.MaxFileSize))
                         {
                             this.span_addNote_message.Attributes["Class"] = "error";
                             this.span_addNote_message.Style.Add("display", "block");
                             this.span_addNote_message.InnerHtml = "File size exceed the limits of "+filerep.MaxFileSize;
                         }
-                        else if (blockedFile.Contains(fileNameDlfield.Split('.').Last(), StringComparer.OrdinalIgnoreCase))
+                        else if (blockedFile.Contains(uploadFileName.Split('.').Last(), StringComparer.OrdinalIgnoreCase))
                         {
                             this.span_addNote_message.Attributes["Class"] = "error";
                             this.span_addNote_message.Style.Add("display", "block");
@@ -179,7 +178,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                             postdata.Add(new PostData()
                             {
                                 Key = "filename",
-                                Value = fileNameDlfield,
+                                Value = uploadFileName,
                                 Datatype = "string"
                             });
 
@@ -275,7 +274,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
             string responseData = getServiceData("savedata", serializedJson);
 
-            List<TableNoteDetails> TableRow = new List<TableNoteDetails>();
+            List<TableNoteDetails> noteRows = new List<TableNoteDetails>();
             if (responseData != string.Empty)
             {
                 RequestData resRecord = JsonConvert.DeserializeObject<RequestData>(responseData);
@@ -332,7 +331,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 notedata.NoteViewMoreVisible = "display:none;";
                             }
                             notedata.NoteDownloadStyle = filename == string.Empty || documentbody == string.Empty ? "display:none;" : "display:block;";
-                            TableRow.Add(notedata);
+                            noteRows.Add(notedata);
 
                         }
                         else
@@ -357,13 +356,13 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 notedata.NoteViewMoreVisible = "display:none;";
                             }
                             notedata.NoteDownloadStyle = filename == string.Empty || documentbody == string.Empty ? "display:none;" : "display:block;";
-                            TableRow.Add(notedata);
+                            noteRows.Add(notedata);
                         }
                     }
                 }
             }
 
-            rptNoteList.DataSource = TableRow;
+            rptNoteList.DataSource = noteRows;
             rptNoteList.DataBind();
             if (createRightsModules != null && createRightsModules.Contains("annotation"))
             {

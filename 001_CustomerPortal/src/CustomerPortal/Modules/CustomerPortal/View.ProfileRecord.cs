@@ -61,20 +61,17 @@ namespace CustomerPortal.Modules.CustomerPortal
                 _requestData.DisplayType = "detail";
                 _requestData.PostData = ListOfPostData;
                 _requestData.Credential = objCred;
-                string fields = string.Empty;
-
-                fields
-              = loginData.ListOfLayoutData.Where(t => t.DisplayType == (isViewCall == true ? "DetailView" : "EditView") && t.ModuleCode == moduleCode).
+                string fields = loginData.ListOfLayoutData.Where(t => t.DisplayType == (isViewCall == true ? "DetailView" : "EditView") && t.ModuleCode == moduleCode).
                Select(t => t.Fields).FirstOrDefault();
                 _requestData.Fields = fields;
-                string[] arryImplemetedFields = (fields).Split(';')[0].ToString().Split(',');
-                string[] arryHeaderText = (fields).Split(';')[1].ToString().Split(',');
+                string[] arryImplementedFields = fields.Split(';')[0].Split(',');
+                string[] arryFieldTypes = fields.Split(';')[1].Split(',');
 
                 Dictionary<string, dynamic> dictFields = new Dictionary<string, dynamic>();
-                for (int i = 0; i < arryImplemetedFields.Length; i++)
+                for (int i = 0; i < arryImplementedFields.Length; i++)
                 {
-                    if (!dictFields.Keys.Contains(arryImplemetedFields[i]))
-                        dictFields.Add(arryImplemetedFields[i], arryHeaderText[i]);
+                    if (!dictFields.Keys.Contains(arryImplementedFields[i]))
+                        dictFields.Add(arryImplementedFields[i], arryFieldTypes[i]);
 
                 }
 
@@ -97,8 +94,8 @@ namespace CustomerPortal.Modules.CustomerPortal
                         value = Convert.ToString(dictFields.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault());
                         if (value != null && value != string.Empty)
                         {
-                            var DropDownTypeName = (FieldDataTypesLower)Enum.Parse(typeof(FieldDataTypesLower), value.ToUpper());
-                            switch (DropDownTypeName)
+                            var fieldDataType = (FieldDataTypesLower)Enum.Parse(typeof(FieldDataTypesLower), value.ToUpper());
+                            switch (fieldDataType)
                             {
                                 case FieldDataTypesLower.BIGINT:
                                 case FieldDataTypesLower.DECIMAL:
@@ -156,9 +153,8 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         {
                                             if (item.Value != null && Convert.ToBoolean(item.Value) == true)
                                             {
-                                                foreach (var list in chk.Items)
+                                                foreach (ListItem val in chk.Items)
                                                 {
-                                                    ListItem val = list as ListItem;
                                                     val.Selected = true;
                                                 }
                                             }
@@ -215,9 +211,8 @@ namespace CustomerPortal.Modules.CustomerPortal
                                             DropDownList ddl = (DropDownList)profilePlaceHolder.FindControl("ddl_" + item.Key);
                                             if (ddl != null)
                                             {
-                                                foreach (var list in ddl.Items)
+                                                foreach (ListItem val in ddl.Items)
                                                 {
-                                                    ListItem val = list as ListItem;
                                                     if (Convert.ToString(val.Value).Contains(Convert.ToString(dictFields[item.Key] + "##")))
                                                     {
                                                         val.Selected = true;
@@ -239,8 +234,8 @@ namespace CustomerPortal.Modules.CustomerPortal
                                         symbol = objcurrency[0].Attributes.Where(t => t.Key.Equals("currencysymbol")).Select(t => t.Value).FirstOrDefault();
                                         if (symbol != null)
                                         {
-                                            string value1 = lstFormatedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
-                                            dictFields[item.Key] = Convert.ToString(value1?.Replace(symbol, ""));
+                                            string formattedValue = lstFormatedValues.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
+                                            dictFields[item.Key] = Convert.ToString(formattedValue?.Replace(symbol, ""));
                                         }
                                         else
                                         {
@@ -287,9 +282,8 @@ namespace CustomerPortal.Modules.CustomerPortal
                                             DropDownList ddl = (DropDownList)profilePlaceHolder.FindControl("ddl_" + item.Key);
                                             if (ddl != null)
                                             {
-                                                foreach (var list in ddl.Items)
+                                                foreach (ListItem val in ddl.Items)
                                                 {
-                                                    ListItem val = list as ListItem;
                                                     if (Convert.ToString(val.Value).Contains(Convert.ToString(dictFields[item.Key] + "##")))
                                                     {
                                                         val.Selected = true;
@@ -303,8 +297,8 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     break;
                                 case FieldDataTypesLower.PICKLIST:
 
-                                    PartyListValue obj1 = JsonConvert.DeserializeObject<PartyListValue>(Convert.ToString(item.Value));
-                                    dictFields[item.Key] = Convert.ToString(obj1.Value);
+                                    PartyListValue picklistValue = JsonConvert.DeserializeObject<PartyListValue>(Convert.ToString(item.Value));
+                                    dictFields[item.Key] = Convert.ToString(picklistValue.Value);
                                     if (dictFields[item.Key] != null && Convert.ToString(dictFields[item.Key]) != string.Empty)
                                     {
                                         if (isViewCall)
@@ -331,7 +325,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                             DropDownList ddl = (DropDownList)profilePlaceHolder.FindControl("ddl_" + item.Key);
                                             if (ddl != null)
                                             {
-                                                ddl.SelectedIndex = Convert.ToInt32(ddl.Items.IndexOf(ddl.Items.FindByValue(Convert.ToString(dictFields[item.Key]))));
+                                                ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByValue(Convert.ToString(dictFields[item.Key])));
                                                 ddl.Enabled = checkIfEditable(item.Key);
                                             }
                                         }
@@ -367,27 +361,27 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                     }
 
-                    foreach (var item1 in dictFields)
+                    foreach (var fieldEntry in dictFields)
                     {
-                        if (item1.Value != null)
+                        if (fieldEntry.Value != null)
                         {
 
-                            List<string> list = new List<string> { "BIGINT", "BOOLEAN", "CALENDARRULES", "CUSTOMER", "DATETIME", "DECIMAL", "DOUBLE", "ENTITYNAME",
+                            List<string> dataTypeNames = new List<string> { "BIGINT", "BOOLEAN", "CALENDARRULES", "CUSTOMER", "DATETIME", "DECIMAL", "DOUBLE", "ENTITYNAME",
           "INTEGER","LOOKUP","MANAGEDPROPERTY","MEMO","MONEY","OWNER","PARTYLIST","PICKLIST","STATE","STATUS","STRING"};
-                            if (list.Contains(Convert.ToString(item1.Value).ToUpper()))
+                            if (dataTypeNames.Contains(Convert.ToString(fieldEntry.Value).ToUpper()))
                             {
-                                dicAllFields.Add(item1.Key, null);
+                                dicAllFields.Add(fieldEntry.Key, null);
                             }
 
                             else
                             {
-                                dicAllFields.Add(item1.Key, item1.Value);
+                                dicAllFields.Add(fieldEntry.Key, fieldEntry.Value);
                             }
 
                         }
                         else
                         {
-                            dicAllFields.Add(item1.Key, item1.Value);
+                            dicAllFields.Add(fieldEntry.Key, fieldEntry.Value);
                         }
 
                     }

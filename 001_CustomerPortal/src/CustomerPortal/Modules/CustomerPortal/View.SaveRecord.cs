@@ -82,7 +82,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                 startLoading();
 
-                string datetimeValueForLog = "";
+                string valuesForLog = "";
                 try
                 {
                     //---- Get layout for current module to-----//
@@ -190,21 +190,21 @@ namespace CustomerPortal.Modules.CustomerPortal
                                                     if (txtDate.Text.Trim().Contains(" "))
                                                     {
                                                         DateTime dttime = Convert.ToDateTime(txtDate.Text);
-                                                        datetimeValueForLog = datetimeValueForLog + "#" + dttime.ToString(loginData.DateFormat + " " + loginData.TimeFormat, CultureInfo.InvariantCulture);
+                                                        valuesForLog = valuesForLog + "#" + dttime.ToString(loginData.DateFormat + " " + loginData.TimeFormat, CultureInfo.InvariantCulture);
                                                         customData.Value = dttime.ToString(loginData.DateFormat + " " + loginData.TimeFormat, CultureInfo.InvariantCulture);
                                                         customData.Entityname = "";
                                                     }
                                                     else
                                                     {
                                                         DateTime dttime = Convert.ToDateTime(txtDate.Text);
-                                                        datetimeValueForLog = datetimeValueForLog + "#" + dttime.ToString(loginData.DateFormat, CultureInfo.InvariantCulture);
+                                                        valuesForLog = valuesForLog + "#" + dttime.ToString(loginData.DateFormat, CultureInfo.InvariantCulture);
                                                         customData.Value = dttime.ToString(loginData.DateFormat, CultureInfo.InvariantCulture);
                                                         customData.Entityname = "";
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    datetimeValueForLog = datetimeValueForLog + "#" + txtDate.Text;
+                                                    valuesForLog = valuesForLog + "#" + txtDate.Text;
                                                     customData.Value = "";
                                                     customData.Entityname = "";
                                                 }
@@ -217,7 +217,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                             case FieldDataTypes.Money:
                                             case FieldDataTypes.String:
                                                 TextBox txtbox = (TextBox)mainPlaceHolder.FindControl("txt_" + fields.name);
-                                                datetimeValueForLog = datetimeValueForLog + "#" + txtbox.Text;
+                                                valuesForLog = valuesForLog + "#" + txtbox.Text;
                                                 customData.Value = txtbox.Text;
                                                 customData.Entityname = "";
 
@@ -234,7 +234,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                                         string tempddlDatavalue = ddlList.SelectedValue.Replace("##", "^");
                                                         string entityname = tempddlDatavalue.Split('^')[1];
                                                         tempddlDatavalue = tempddlDatavalue.Split('^')[0];
-                                                        datetimeValueForLog = datetimeValueForLog + "#" + tempddlDatavalue;
+                                                        valuesForLog = valuesForLog + "#" + tempddlDatavalue;
                                                         customData.Value = tempddlDatavalue;
                                                         customData.Entityname = entityname;
                                                     }
@@ -258,7 +258,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                                     {
                                                         string tempddlDatavalue = ddlPickList.SelectedValue.Replace("##", "^");
                                                         tempddlDatavalue = tempddlDatavalue.Split('^')[0];
-                                                        datetimeValueForLog = datetimeValueForLog + "#" + tempddlDatavalue;
+                                                        valuesForLog = valuesForLog + "#" + tempddlDatavalue;
                                                         customData.Value = tempddlDatavalue;
                                                     }
                                                     else
@@ -282,7 +282,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                                         selected = true;
                                                     }
                                                 }
-                                                datetimeValueForLog = string.Format("{0} # {1}", datetimeValueForLog, selected ? "Yes" : "No");
+                                                valuesForLog = string.Format("{0} # {1}", valuesForLog, selected ? "Yes" : "No");
                                                 customData.Value = selected ? "true" : "false";
                                                 break;
                                         }
