@@ -17,7 +17,7 @@ namespace CustomerPortalAdmin.Modules.CustomerPortalAdmin.Data
         {
             if (provider == null)
             {
-                var objectType = Type.GetType("CustomerPortalAdmin.Modules.CustomerPortalAdmin.Data.SqlDataprovider,CustomerPortalAdmin", true, true);
+                var objectType = Type.GetType("CustomerPortalAdmin.Modules.CustomerPortalAdmin.Data.SqlDataProvider,CustomerPortalAdmin", true, true);
                 provider = (DataProvider)Activator.CreateInstance(objectType);
                 DataCache.SetCache(objectType.FullName, provider);
             }
