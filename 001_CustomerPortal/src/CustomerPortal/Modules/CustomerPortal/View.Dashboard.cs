@@ -44,20 +44,20 @@ namespace CustomerPortal.Modules.CustomerPortal
                 moduleCodeList = moduleCodeList.OrderBy(p => p.Value).ToList();
             }
 
-            string[] AS_Top =
+            string[] topModuleCodes =
                 objAdmin.TopModules.Split(',');
-            string[] AS_recentActivity =
+            string[] recentActivityCodes =
                 objAdmin.RecentActivities.Split(',');
 
             List<string> lstTopModules = new List<string>();
             List<string> lstRecentActivity = new List<string>();
             List<RecentActivityData> lstModuleData = new List<RecentActivityData>();
 
-            if (AS_Top.Length > 0 && AS_Top[0].Trim() != "")
+            if (topModuleCodes.Length > 0 && topModuleCodes[0].Trim() != "")
             {
-                for (int i = 0; i < AS_Top.Length; i++)
+                for (int i = 0; i < topModuleCodes.Length; i++)
                 {
-                    lstTopModules.Add(AS_Top[i]);
+                    lstTopModules.Add(topModuleCodes[i]);
                 }
             }
             else
@@ -72,11 +72,11 @@ namespace CustomerPortal.Modules.CustomerPortal
                 }
             }
 
-            if (AS_recentActivity.Length > 0)
+            if (recentActivityCodes.Length > 0)
             {
-                for (int i = 0; i < AS_recentActivity.Length; i++)
+                for (int i = 0; i < recentActivityCodes.Length; i++)
                 {
-                    lstRecentActivity.Add(AS_recentActivity[i]);
+                    lstRecentActivity.Add(recentActivityCodes[i]);
                 }
             }
 
@@ -115,7 +115,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                             Orderby = "DESC",
                             Orderfield = "createdon"
                         };
-                        RequestData objSaveLayoutRequestData = new RequestData
+                        RequestData objListRequestData = new RequestData
                         {
                             RoleCode = Convert.ToString(Session["RoleCode"]),
                             ModuleCode = module.ModuleCode,
@@ -127,7 +127,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                             order_type = srt
                         };
                         System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-                        string resultRequest = serializer.Serialize(@objSaveLayoutRequestData);
+                        string resultRequest = serializer.Serialize(objListRequestData);
                         string saveResult = getServiceData("savedata", resultRequest);
                         if (saveResult != string.Empty)
                         {
@@ -229,7 +229,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                         "", recentLinkText, "span_" + objRecentActivityData.moduleDisplayName.ToLower() + "link" + j,
                         "dbTopModulesPlaceholder");
 
-                        createSpan("span_" + objRecentActivityData.moduleDisplayName.ToLower() + "Date" + j ?? "", "scp-activity-date",
+                        createSpan("span_" + objRecentActivityData.moduleDisplayName.ToLower() + "Date" + j, "scp-activity-date",
                             objRecentActivityData.dateList[j], "div" + objRecentActivityData.moduleDisplayName.ToLower() + "record" + j);
                     }
 

@@ -752,7 +752,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 if (customData.Contains("add_"))
                 {
                     sName = customData.Replace("add_","");
-                    Session["LastPageClicked"] = sName.ToString();
+                    Session["LastPageClicked"] = sName;
                     ViewState["isEditCall"] = null;
                     ViewState["Layout"] = "AddEditLayout";
                     Session["modulename"] = sName;
@@ -768,7 +768,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 {
                     txtSearchName.Text = string.Empty;
                     sName = customData.Replace("view_", "");
-                    Session["LastPageClicked"] = sName.ToString();
+                    Session["LastPageClicked"] = sName;
                     ViewState["isEditCall"] = null;
                     ViewState["Layout"] = null;
                     Session["modulename"] = sName;
@@ -807,10 +807,10 @@ namespace CustomerPortal.Modules.CustomerPortal
 
 
             customData = customData.Replace("##","^");
-            string fieldName = customData.Split('^')[0] == string.Empty || customData.Split('^')[0] == "_" ? "" : customData.Split('^')[0];
-            string sortOrder = customData.Split('^')[1];
-                string arrow = customData.Split('^')[2];
-            getListofRecords(Convert.ToString(Session["modulename"]), fieldName, sortOrder, arrow, 1, true);
+            string searchKeyWord = customData.Split('^')[0] == string.Empty || customData.Split('^')[0] == "_" ? "" : customData.Split('^')[0];
+            string sortFieldName = customData.Split('^')[1];
+                string sortType = customData.Split('^')[2];
+            getListofRecords(Convert.ToString(Session["modulename"]), searchKeyWord, sortFieldName, sortType, 1, true);
         }
 
     }

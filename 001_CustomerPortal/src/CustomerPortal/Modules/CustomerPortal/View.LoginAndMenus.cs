@@ -40,8 +40,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 return;
 
             }
-            List<CP_Admin> lstAdmin = new List<CP_Admin>();
-            lstAdmin = getAdminData();
+            List<CP_Admin> lstAdmin = getAdminData();
             if (lstAdmin.Count > 0)
             {
                 objAdmin = lstAdmin.First();
@@ -50,8 +49,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             {
                 return;
             }
-            List<CP_Role> lstRole = new List<CP_Role>();
-            lstRole = getRolesList();
+            List<CP_Role> lstRole = getRolesList();
 			 if (lstRole.Count > 0)
             {
                 objRole=lstRole.Where(t => t.RoleCode.Equals(Convert.ToString(Session["RoleCode"]))).FirstOrDefault();
@@ -87,22 +85,22 @@ namespace CustomerPortal.Modules.CustomerPortal
                     {
                         rightsData = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, List<string>>>>>(modulePermission[0].Value);
                     }
-                    var rightsDatas = rightsData.FirstOrDefault();
-                    var rightsDatas_List = rightsDatas.Value;
+                    var rightsEntry = rightsData.FirstOrDefault();
+                    var moduleRightsList = rightsEntry.Value;
 
-                    List<ModuleRights> modulePermssionData = new List<ModuleRights>();
-                    foreach (var rightsDatas_item in rightsDatas_List)
+                    List<ModuleRights> modulePermissionData = new List<ModuleRights>();
+                    foreach (var modulePermissions in moduleRightsList)
                     {
                         ModuleRights moduleRightsData = new ModuleRights();
-                        moduleRightsData.ModuleName = new List<string>(rightsDatas_item.Keys)[0];
-                        moduleRightsData.PermissionList = rightsDatas_item[moduleRightsData.ModuleName];
-                        modulePermssionData.Add(moduleRightsData);
+                        moduleRightsData.ModuleName = new List<string>(modulePermissions.Keys)[0];
+                        moduleRightsData.PermissionList = modulePermissions[moduleRightsData.ModuleName];
+                        modulePermissionData.Add(moduleRightsData);
                     }
                     deleteRightsModules = new List<string>();
                     createRightsModules = new List<string>();
                     editRightsModules = new List<string>();
                     onlyViewModule = new List<string>();
-                    foreach (var singleModuleData in modulePermssionData)
+                    foreach (var singleModuleData in modulePermissionData)
                     {
                         if (singleModuleData.PermissionList.Count > 0 && singleModuleData.PermissionList.Contains("delete"))
                         {
@@ -129,9 +127,9 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                 }
             }
-			string pageT = objAdmin.PortalTemplate;
+			string portalTemplate = objAdmin.PortalTemplate;
 
-            this.isStandAlone = (pageT != null && pageT != string.Empty && pageT == "StandAlone");
+            this.isStandAlone = (portalTemplate != null && portalTemplate != string.Empty && portalTemplate == "StandAlone");
             if (this.isStandAlone)
             {
                 fullwidth_wrapper.Attributes.Add("class", "crm_standalone fullwidth-fifteen-theme");
@@ -172,13 +170,13 @@ namespace CustomerPortal.Modules.CustomerPortal
         /// </summary>
         private void fillUpRepeater()
         {
-            string className = a_dashboard.Attributes["class"].ToString();
+            string className = a_dashboard.Attributes["class"];
             className = className.Replace("scp-active-menu", "");
             a_dashboard.Attributes.Add("class", className);
 
-            string className1 = a_calendar.Attributes["class"].ToString();
-            className1 = className1.Replace("scp-active-menu", "");
-            a_calendar.Attributes.Add("class", className1);
+            string calendarClassName = a_calendar.Attributes["class"];
+            calendarClassName = calendarClassName.Replace("scp-active-menu", "");
+            a_calendar.Attributes.Add("class", calendarClassName);
 
             if (loginData != null && loginData.ResponseData != null && loginData.ResponseData != string.Empty)
             {
@@ -190,17 +188,17 @@ namespace CustomerPortal.Modules.CustomerPortal
                 foreach (Dictionary<string, List<PostData>> item in contactDetails)
                 {
                     List<PostData> moduleData = item.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
-                    PostData datas = moduleData.Where(t => t.Key.Equals("annotation")).FirstOrDefault();
-                    if (datas != null)
+                    PostData annotationModule = moduleData.Where(t => t.Key.Equals("annotation")).FirstOrDefault();
+                    if (annotationModule != null)
                     {
-                        moduleData.Remove(datas);
+                        moduleData.Remove(annotationModule);
                     }
                                         
                     moduleData = moduleData.OrderBy(p => p.Value).ToList();
-                    bool showCalander = moduleData.Where(t => t.Key.Trim().ToLower().Contains("appointment") || t.Key.Trim().ToLower().Contains("phonecall") || t.Key.Trim().ToLower().Contains("task")).Any();
-                    //disable calander module if not allowed
+                    bool showCalendar = moduleData.Where(t => t.Key.Trim().ToLower().Contains("appointment") || t.Key.Trim().ToLower().Contains("phonecall") || t.Key.Trim().ToLower().Contains("task")).Any();
+                    //disable calendar module if not allowed
                     if (objAdmin.IsCalendarEnable == false)
-                        showCalander = false;
+                        showCalendar = false;
 
                     //Add the sub menu for each module
                     foreach (PostData itemModule in moduleData)
@@ -261,7 +259,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                         //Bind data to dashboard repeater
                         rptDashboard.DataSource = moduleData;
                         rptDashboard.DataBind();
-                        if (showCalander)
+                        if (showCalendar)
                         {
                             Calendar_id.Style.Add("display", "block");
 
@@ -285,12 +283,12 @@ namespace CustomerPortal.Modules.CustomerPortal
                         rptHeaderDashboard.DataSource = moduleData;
                         rptHeaderDashboard.DataBind();
 
-                        if (!showCalander)
+                        if (!showCalendar)
                         {
-                            HtmlGenericControl Calendar_id1 = rptHeaderDashboard.Controls[rptHeaderDashboard.Controls.Count - 1].Controls[0].FindControl("Calendar_id_footer") as HtmlGenericControl;
-                            if (Calendar_id1 != null)
+                            HtmlGenericControl calendarFooter = rptHeaderDashboard.Controls[rptHeaderDashboard.Controls.Count - 1].Controls[0].FindControl("Calendar_id_footer") as HtmlGenericControl;
+                            if (calendarFooter != null)
                             {
-                                Calendar_id1.Style.Add("display", "none");
+                                calendarFooter.Style.Add("display", "none");
 
                             }
                         }
@@ -341,13 +339,13 @@ namespace CustomerPortal.Modules.CustomerPortal
                 using var client = new HttpClient();
                 client.BaseAddress = new Uri(url);
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                HttpContent _requestData = new StringContent(requestData, UnicodeEncoding.UTF8, "application/json");
+                HttpContent requestContent = new StringContent(requestData, UnicodeEncoding.UTF8, "application/json");
 
-                using HttpResponseMessage _response = client.PostAsync(url, _requestData).Result;
+                using HttpResponseMessage response = client.PostAsync(url, requestContent).Result;
 
-                if (_response.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
-                    serviceData = _response.Content.ReadAsStringAsync().Result;
+                    serviceData = response.Content.ReadAsStringAsync().Result;
                 }
                 return serviceData;
             }

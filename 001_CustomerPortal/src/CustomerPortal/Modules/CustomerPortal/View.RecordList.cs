@@ -138,14 +138,14 @@ namespace CustomerPortal.Modules.CustomerPortal
                     startLoading();
                     loadAddPage(moduleCode, false);
 
-                    string modufleName = string.Empty;
+                    string modulePluralName = string.Empty;
 
                     foreach (Dictionary<string, List<PostData>> item in JsonConvert.DeserializeObject<List<Dictionary<string, List<PostData>>>>(loginData.ResponseData))
                     {
 
-                        List<PostData> kk = item.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
+                        List<PostData> accessibleModules = item.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
 
-                        modufleName = kk.Where(t => t.Key.Equals(moduleCode)).Select(t => t.DisplayName).FirstOrDefault();
+                        modulePluralName = accessibleModules.Where(t => t.Key.Equals(moduleCode)).Select(t => t.DisplayName).FirstOrDefault();
 
 
 
@@ -155,7 +155,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                     divBreadCrumb.Style.Add("display", "block");
                     bdcr_submodule.Style.Add("display", "inline-block");
-                    bdcr_module_link.Text = modufleName == null ? moduleCode : modufleName;
+                    bdcr_module_link.Text = modulePluralName == null ? moduleCode : modulePluralName;
                     bdcr_module_link.CommandArgument = moduleCode;
                     bdcr_submodule.InnerHtml = "Edit";
                     bdcr_module.Attributes.Add("class", "");
@@ -300,13 +300,13 @@ namespace CustomerPortal.Modules.CustomerPortal
 
 
 
-                string modufleName = string.Empty;
-                string modufleDisplayName = string.Empty;
+                string modulePluralName = string.Empty;
+                string moduleSingularName = string.Empty;
                 foreach (Dictionary<string, List<PostData>> item in JsonConvert.DeserializeObject<List<Dictionary<string, List<PostData>>>>(loginData.ResponseData))
                 {
-                    List<PostData> kk = item.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
-                    modufleName = kk.Where(t => t.Key.Equals(moduleCode)).Select(t => t.DisplayName).FirstOrDefault();
-                    modufleDisplayName = kk.Where(t => t.Key.Equals(moduleCode)).Select(t => t.Value).FirstOrDefault();
+                    List<PostData> accessibleModules = item.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
+                    modulePluralName = accessibleModules.Where(t => t.Key.Equals(moduleCode)).Select(t => t.DisplayName).FirstOrDefault();
+                    moduleSingularName = accessibleModules.Where(t => t.Key.Equals(moduleCode)).Select(t => t.Value).FirstOrDefault();
 
 
                 }
@@ -315,27 +315,27 @@ namespace CustomerPortal.Modules.CustomerPortal
                 h3_listViewTitle.Attributes["Class"] = "fa " + moduleCode + " side-icon-wrapper scp-" + moduleCode + "-font scp-default-font";
                 divBreadCrumb.Style.Add("display", "block");
                 bdcr_submodule.Style.Add("display", "inline-block");
-                bdcr_module_link.Text = modufleName == null ? moduleCode : modufleName;
+                bdcr_module_link.Text = modulePluralName == null ? moduleCode : modulePluralName;
                 bdcr_module_link.CommandArgument = moduleCode;
                 bdcr_submodule.InnerHtml = "List";
                 bdcr_module.Attributes.Add("class", "");
-                h3_listViewTitle.InnerHtml = modufleName == null ? moduleCode : modufleName.ToUpper();
+                h3_listViewTitle.InnerHtml = modulePluralName == null ? moduleCode : modulePluralName.ToUpper();
 
-                divListViewTitle.InnerHtml = "View " + (modufleName == null ? moduleCode : modufleName);
+                divListViewTitle.InnerHtml = "View " + (modulePluralName == null ? moduleCode : modulePluralName);
                 linkListViewAddButton.Attributes["Class"] = "scp-" + moduleCode + " scp-default-bg-btn";
 
 
                 if (createRightsModules != null && createRightsModules.Count > 0 && createRightsModules.Contains(moduleCode))
                 {
                     linkListViewAddButton.Style.Add("display", "inline-block");
-                    span_listView_addButton.InnerHtml = "ADD " + (modufleDisplayName == null ? moduleCode : modufleDisplayName.ToUpper());
+                    span_listView_addButton.InnerHtml = "ADD " + (moduleSingularName == null ? moduleCode : moduleSingularName.ToUpper());
                 }
                 else
                 {
                     linkListViewAddButton.Style.Add("display", "none");
                 }
 
-                txtSearchName.Attributes["placeholder"] = "Search " + (modufleName == null ? moduleCode : modufleName);
+                txtSearchName.Attributes["placeholder"] = "Search " + (modulePluralName == null ? moduleCode : modulePluralName);
 
 
                 if (this.ViewState["SecurityError"] != null && Convert.ToString(this.ViewState["SecurityError"]) != string.Empty)
@@ -358,18 +358,17 @@ namespace CustomerPortal.Modules.CustomerPortal
                 }
 
 
-                string listFields = "";
-                listFields = loginData.ListOfLayoutData.Where(t => t.DisplayType == "ListView" && t.ModuleCode == moduleCode).Select(t => t.Fields).FirstOrDefault();
+                string listFields = loginData.ListOfLayoutData.Where(t => t.DisplayType == "ListView" && t.ModuleCode == moduleCode).Select(t => t.Fields).FirstOrDefault();
 
                 //---------------- Code for getting list of table column --------
                 List<string> tblFieldsList = new List<string>();
                 if ((listFields != null) && (listFields != string.Empty))
                 {
 
-                    foreach (string fielsName in listFields.Split(';')[0].Split(','))
+                    foreach (string fieldName in listFields.Split(';')[0].Split(','))
                     {
-                        if (!tblFieldsList.Contains(fielsName.Trim()))
-                            tblFieldsList.Add(fielsName.Trim());
+                        if (!tblFieldsList.Contains(fieldName.Trim()))
+                            tblFieldsList.Add(fieldName.Trim());
                     }
 
                 }
@@ -478,34 +477,34 @@ namespace CustomerPortal.Modules.CustomerPortal
                     foreach (Dictionary<string, object> dicRecord in listDicAllRecords)
                     {
 
-                        TableActionDetails temp = new TableActionDetails();
-                        temp.RecordID = Convert.ToString(dicRecord.Where(t => t.Key.Equals("recordID")).Select(t => t.Value).FirstOrDefault());
+                        TableActionDetails actionDetails = new TableActionDetails();
+                        actionDetails.RecordID = Convert.ToString(dicRecord.Where(t => t.Key.Equals("recordID")).Select(t => t.Value).FirstOrDefault());
 
-                        temp.EditCustomData = moduleCode + "###Edit###" + temp.RecordID;
+                        actionDetails.EditCustomData = moduleCode + "###Edit###" + actionDetails.RecordID;
                         if (createRightsModules != null && createRightsModules.Count > 0 && createRightsModules.Contains(moduleCode))
                         {
-                            temp.EditRecordStyle = "";
+                            actionDetails.EditRecordStyle = "";
                         }
                         else
                         {
-                            temp.EditRecordStyle = "display:none;";
+                            actionDetails.EditRecordStyle = "display:none;";
                         }
 
-                        temp.ViewCustomData = moduleCode + "###View###" + temp.RecordID;
-                        temp.DeleteCustomData = moduleCode + "###Delete###" + temp.RecordID;
+                        actionDetails.ViewCustomData = moduleCode + "###View###" + actionDetails.RecordID;
+                        actionDetails.DeleteCustomData = moduleCode + "###Delete###" + actionDetails.RecordID;
                         if (deleteRightsModules != null && deleteRightsModules.Count > 0 && deleteRightsModules.Contains(moduleCode))
                         {
-                            temp.DeleteRecordStyle = "";
+                            actionDetails.DeleteRecordStyle = "";
                         }
                         else
                         {
-                            temp.DeleteRecordStyle = "display:none;";
+                            actionDetails.DeleteRecordStyle = "display:none;";
                         }
-                        temp.EditRecordLinkClass = "fa fa-pencil";
-                        temp.ViewRecordLinkClass = "fa fa-eye";
-                        temp.DeleteRecordLinkClass = "fa fa-trash-o";
+                        actionDetails.EditRecordLinkClass = "fa fa-pencil";
+                        actionDetails.ViewRecordLinkClass = "fa fa-eye";
+                        actionDetails.DeleteRecordLinkClass = "fa fa-trash-o";
 
-                        listOfTableActionDetails.Add(temp);
+                        listOfTableActionDetails.Add(actionDetails);
                     }
 
 

@@ -21,7 +21,7 @@ namespace CustomerPortal.Modules.CustomerPortal.Data
 			if (provider == null)
 			{
                 var providerType = typeof (DataProvider);
-			    var objectType = Type.GetType("CustomerPortal.Modules.CustomerPortal.Data.SqlDataprovider" + "," + providerType.Assembly.FullName.Split(',')[0], true, true);
+			    var objectType = Type.GetType("CustomerPortal.Modules.CustomerPortal.Data.SqlDataProvider" + "," + providerType.Assembly.FullName.Split(',')[0], true, true);
 
                 provider = (DataProvider)Activator.CreateInstance(objectType);
 
