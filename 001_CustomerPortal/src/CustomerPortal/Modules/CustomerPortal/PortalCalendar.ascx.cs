@@ -77,15 +77,13 @@ namespace CustomerPortal.Modules.CustomerPortal
             }
             else
             {
-                List<CP_Admin> portalData = new List<CP_Admin>();
-                portalData = getAdminData();
+                List<CP_Admin> portalData = getAdminData();
                 if (portalData.Count > 0)
                 {
                     objAdmin = portalData.First();
                 }
 
-                List<CP_Role> roleData = new List<CP_Role>();
-                roleData = getRolesList();
+                List<CP_Role> roleData = getRolesList();
                 if (roleData.Count > 0)
                 {
                     objRole = roleData.Where(t => t.RoleCode.Equals(Convert.ToString(Session["RoleCode"]))).FirstOrDefault();
@@ -113,12 +111,12 @@ namespace CustomerPortal.Modules.CustomerPortal
             JavaScriptSerializer js = new JavaScriptSerializer();
             List<Calendar_Class> lstCalendar = new List<Calendar_Class>();
 
-            List<Dictionary<string, List<PostData>>> allowedModules = JsonConvert.DeserializeObject<List<Dictionary<string, List<PostData>>>>(loginData.ResponseData);
-            List<PostData> allowedModule = new List<PostData>();
+            List<Dictionary<string, List<PostData>>> loginResponse = JsonConvert.DeserializeObject<List<Dictionary<string, List<PostData>>>>(loginData.ResponseData);
+            List<PostData> accessibleModules = new List<PostData>();
 
-            foreach (Dictionary<string, List<PostData>> item in allowedModules)
+            foreach (Dictionary<string, List<PostData>> item in loginResponse)
             {
-                allowedModule = item.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault() ?? allowedModule;
+                accessibleModules = item.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault() ?? accessibleModules;
             }
 
             List<string> listToCheck = new List<string>()
@@ -132,7 +130,7 @@ namespace CustomerPortal.Modules.CustomerPortal
             obj.Uri = objAdmin.URL;
             obj.Contactid = Convert.ToString(Session["ContactId"]);
 
-            foreach (PostData item in allowedModule)
+            foreach (PostData item in accessibleModules)
             {
                 if (listToCheck.Contains(item.Key))
                 {
@@ -172,39 +170,39 @@ namespace CustomerPortal.Modules.CustomerPortal
                         {
                             foreach (Dictionary<string, dynamic> record in listDicAllRecords)
                             {
-                                Calendar_Class cc = new Calendar_Class();
+                                Calendar_Class calendarEvent = new Calendar_Class();
                                 string id = record.Where(t => t.Key.Equals("activityid")).Select(t => t.Value).FirstOrDefault();
-                                cc.id = id;
+                                calendarEvent.id = id;
 
                                 string title = record.Where(t => t.Key.Equals("subject")).Select(t => t.Value).FirstOrDefault();
-                                cc.title = (title == null) ? "" : title;
+                                calendarEvent.title = (title == null) ? "" : title;
 
-                                string startDateTimeStirng = record.Where(t => t.Key.Equals("scheduledstart")).Select(t => t.Value).FirstOrDefault();
-                                if (startDateTimeStirng != null)
+                                string startDateTimeString = record.Where(t => t.Key.Equals("scheduledstart")).Select(t => t.Value).FirstOrDefault();
+                                if (startDateTimeString != null)
                                 {
-                                    DateTime startDateTime = Convert.ToDateTime(startDateTimeStirng);
-                                    cc.start = startDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-                                    string endDateTimeStirng = record.Where(t => t.Key.Equals("scheduledend")).Select(t => t.Value).FirstOrDefault();
-                                    if (endDateTimeStirng != null)
+                                    DateTime startDateTime = Convert.ToDateTime(startDateTimeString);
+                                    calendarEvent.start = startDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                                    string endDateTimeString = record.Where(t => t.Key.Equals("scheduledend")).Select(t => t.Value).FirstOrDefault();
+                                    if (endDateTimeString != null)
                                     {
-                                        DateTime endDateTime = Convert.ToDateTime(endDateTimeStirng);
-                                        cc.end = endDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-                                        cc.allDay = false;
-                                        cc.url = string.Format("{0}##{1}", item.Key, cc.id);
+                                        DateTime endDateTime = Convert.ToDateTime(endDateTimeString);
+                                        calendarEvent.end = endDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                                        calendarEvent.allDay = false;
+                                        calendarEvent.url = string.Format("{0}##{1}", item.Key, calendarEvent.id);
 
                                         if (item.Key.Equals("phonecall"))
                                         {
-                                            cc.backgroundColor = "#8224e3";
+                                            calendarEvent.backgroundColor = "#8224e3";
                                         }
                                         else if (item.Key.Equals("task"))
                                         {
-                                            cc.backgroundColor = "#81d742";
+                                            calendarEvent.backgroundColor = "#81d742";
                                         }
                                         else if (item.Key.Equals("appointment"))
                                         {
-                                            cc.backgroundColor = "#1e73be";
+                                            calendarEvent.backgroundColor = "#1e73be";
                                         }
-                                        lstCalendar.Add(cc);
+                                        lstCalendar.Add(calendarEvent);
                                     }
                                 }
                             }
@@ -213,7 +211,6 @@ namespace CustomerPortal.Modules.CustomerPortal
                 }
             }
 
-            js = new JavaScriptSerializer();
             label_json.InnerHtml = js.Serialize(lstCalendar);
         }
 
@@ -233,7 +230,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                 string fields = fieldList.Split(new[] { ';' })[0];
                 string[] fieldListArray = fields.Split(new[] { ',' });
                 string types = fieldList.Split(new[] { ';' })[1];
-                string[] removedDataType = types.Split(new[] { ',' });
+                string[] dataTypeArray = types.Split(new[] { ',' });
 
                 RequestData tempData = JsonConvert.DeserializeObject<RequestData>(responseData);
                 List<EditValueFields> evList = JsonConvert.DeserializeObject<List<EditValueFields>>(tempData.ResponseData);
@@ -248,7 +245,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                     for (int countField = 0; countField < fieldListArray.Length; countField++)
                     {
-                        dicFields.Add(fieldListArray[countField], removedDataType[countField]);
+                        dicFields.Add(fieldListArray[countField], dataTypeArray[countField]);
                     }
 
                     List<Attributes> formattedFields = record.FormattedValues;
@@ -287,11 +284,11 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     else
                                     {
                                         string currency = tempData.Currency;
-                                        List<LookUpWrapper> currencyDic = JsonConvert.DeserializeObject<List<LookUpWrapper>>(currency);
+                                        List<LookUpWrapper> currencyList = JsonConvert.DeserializeObject<List<LookUpWrapper>>(currency);
 
-                                        if (currencyDic != null)
+                                        if (currencyList != null)
                                         {
-                                            currency = currencyDic[0]
+                                            currency = currencyList[0]
                                                .Attributes.Where(t => t.Key.Equals("currencysymbol"))
                                                .Select(t => t.Value)
                                                .FirstOrDefault();
@@ -428,13 +425,12 @@ namespace CustomerPortal.Modules.CustomerPortal
             try
             {
                 conn.Open();
-                CP_Role row = new CP_Role();
                 SqlCommand command = new SqlCommand(@"Select * from CP_Role", conn);
                 using (SqlDataReader reader = command.ExecuteReader())
                 {
                     while (reader.Read())
                     {
-                        row = new CP_Role();
+                        CP_Role row = new CP_Role();
                         row.CP_RoleID = reader["CP_RoleID"] is DBNull ? 0 : Convert.ToInt32(reader["CP_RoleID"]);
                         row.RoleCode = reader["RoleCode"] is DBNull ? "" : Convert.ToString(reader["RoleCode"]);
                         row.LoginJSON = reader["LoginJSON"] is DBNull ? "" : Convert.ToString(reader["LoginJSON"]);
@@ -459,18 +455,17 @@ namespace CustomerPortal.Modules.CustomerPortal
             try
             {
                 conn.Open();
-                CP_Admin row = new CP_Admin();
                 SqlCommand command = new SqlCommand(@"Select * from CP_Admin", conn);
                 using (SqlDataReader reader = command.ExecuteReader())
                 {
                     while (reader.Read())
                     {
-                        row = new CP_Admin();
+                        CP_Admin row = new CP_Admin();
                         row.CP_AdminID = reader["CP_AdminID"] is DBNull ? 0 : Convert.ToInt32(reader["CP_AdminID"]);
                         row.PortalName = reader["PortalName"] is DBNull ? "" : Convert.ToString(reader["PortalName"]);
                         row.URL = reader["URL"] is DBNull ? "" : Convert.ToString(reader["URL"]);
                         row.UserName = reader["UserName"] is DBNull ? "" : Convert.ToString(reader["UserName"]);
-                        row.Password = reader["Password"] is DBNull ? "" : Convert.ToString(reader["Password"]); ;
+                        row.Password = reader["Password"] is DBNull ? "" : Convert.ToString(reader["Password"]);
                         row.ServiceURL = reader["ServiceURL"] is DBNull ? "" : Convert.ToString(reader["ServiceURL"]);
                         row.RecordsPerPage = reader["RecordsPerPage"] is DBNull ? "" : Convert.ToString(reader["RecordsPerPage"]);
                         row.PortalLogo = reader["PortalLogo"] is DBNull ? "" : Convert.ToString(reader["PortalLogo"]);
@@ -506,30 +501,30 @@ namespace CustomerPortal.Modules.CustomerPortal
             string Key = System.Web.Configuration.WebConfigurationManager.AppSettings["PortalEncryptionKey"];
 
             byte[] iv = new byte[16];
-            byte[] array;
-            using (SHA256 sHA = SHA256.Create())
+            byte[] encrypted;
+            using (SHA256 sha256 = SHA256.Create())
             {
                 Aes aes = Aes.Create();
                 aes.Mode = CipherMode.CBC;
-                aes.Key = sHA.ComputeHash(Encoding.ASCII.GetBytes(Key));
+                aes.Key = sha256.ComputeHash(Encoding.ASCII.GetBytes(Key));
                 aes.IV = iv;
 
                 MemoryStream memoryStream = new MemoryStream();
                 ICryptoTransform transform = aes.CreateEncryptor();
 
-                CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, transform, CryptoStreamMode.Write);
+                CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
 
                 byte[] bytes = Encoding.UTF8.GetBytes(plainText);
 
                 cryptoStream.Write(bytes, 0, bytes.Length);
                 cryptoStream.FlushFinalBlock();
-                array = memoryStream.ToArray();
+                encrypted = memoryStream.ToArray();
 
                 memoryStream.Close();
                 cryptoStream.Close();
 
             }
-            return Convert.ToBase64String(array, 0, array.Length);
+            return Convert.ToBase64String(encrypted, 0, encrypted.Length);
         }
     }
 }
