@@ -41,18 +41,17 @@ namespace CustomerPortal.Modules.CustomerPortal
                 obj.PostData = lstPostData;
                 obj.Credential = credential;
 
-                string editViewFields = string.Empty;
-                editViewFields = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleCode).Select(t => t.Fields).FirstOrDefault();
+                string editViewFields = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleCode).Select(t => t.Fields).FirstOrDefault();
                 obj.Fields        = editViewFields;
-                var arrlstLabels  = editViewFields.Split(';')[0].Split(',');
-                var arrlstColumns = editViewFields.Split(';')[1].Split(',');
+                var arrlstFieldNames  = editViewFields.Split(';')[0].Split(',');
+                var arrlstFieldTypes = editViewFields.Split(';')[1].Split(',');
 
-                var id = new Dictionary<string, dynamic>();
-                for (int i = 0; i < arrlstLabels.Length; i++)
+                var dicField = new Dictionary<string, dynamic>();
+                for (int i = 0; i < arrlstFieldNames.Length; i++)
                 {
-                    if (!id.Keys.Contains(arrlstLabels[i]))
+                    if (!dicField.Keys.Contains(arrlstFieldNames[i]))
                     {
-                        id.Add(arrlstLabels[i], arrlstColumns[i]);
+                        dicField.Add(arrlstFieldNames[i], arrlstFieldTypes[i]);
                     }
                 }
 
@@ -62,13 +61,13 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                 if (strRecordDetails != string.Empty)
                 {
-                    var guest                 = JsonConvert.DeserializeObject<RequestData>(strRecordDetails);
-                    var arlstListOfEditFields = JsonConvert.DeserializeObject<List<EditValueFields>>(guest.ResponseData);
+                    var requestDetail                 = JsonConvert.DeserializeObject<RequestData>(strRecordDetails);
+                    var arlstListOfEditFields = JsonConvert.DeserializeObject<List<EditValueFields>>(requestDetail.ResponseData);
                     var lstFormattedFields    = arlstListOfEditFields.Select(t => t.FormattedValues).FirstOrDefault();
                     var strValueType          = string.Empty;
                     foreach (var item in arlstListOfEditFields.Select(t => t.Attributes).FirstOrDefault())
                     {
-                        strValueType = id.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
+                        strValueType = dicField.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
                         if (strValueType != null && strValueType != string.Empty)
                         {
                             FieldDataTypesLower fldTypes = (FieldDataTypesLower)Enum.Parse(typeof(FieldDataTypesLower), (strValueType.ToUpper()));
@@ -80,39 +79,39 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 case FieldDataTypesLower.INTEGER:
                                 case FieldDataTypesLower.MEMO:
                                 case FieldDataTypesLower.STRING:
-                                    id[item.Key] = Convert.ToString(item.Value);
-                                    if (id[item.Key] == null || Convert.ToString(id[item.Key]) == string.Empty)
+                                    dicField[item.Key] = Convert.ToString(item.Value);
+                                    if (dicField[item.Key] == null || Convert.ToString(dicField[item.Key]) == string.Empty)
                                     {
                                         continue;
                                     }
-                                    ((TextBox)mainPlaceHolder.FindControl("txt_" + item.Key)).Text = (id[item.Key] == null ? "" : id[item.Key]);
+                                    ((TextBox)mainPlaceHolder.FindControl("txt_" + item.Key)).Text = (dicField[item.Key] == null ? "" : dicField[item.Key]);
                                     break;
                                 case FieldDataTypesLower.BOOLEAN:
-                                    id[item.Key] = item.Value;
+                                    dicField[item.Key] = item.Value;
                                     CheckBoxList chk = (CheckBoxList)mainPlaceHolder.FindControl("check_" + item.Key);
-                                    if (id[item.Key] == null || Convert.ToString(id[item.Key]) == string.Empty)
+                                    if (dicField[item.Key] == null || Convert.ToString(dicField[item.Key]) == string.Empty)
                                     {
                                         continue;
                                     }
                                     if (item.Value != null && Convert.ToBoolean(item.Value) == true)
                                     {
-                                        foreach (var ListItem in chk.Items)
+                                        foreach (ListItem listItem in chk.Items)
                                         {
-                                            ((ListItem)ListItem).Selected = true;
+                                            listItem.Selected = true;
                                         }
                                     }
                                     break;
                                 case FieldDataTypesLower.DATETIME:
-                                    id[item.Key] = lstFormattedFields.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
-                                    if (id[item.Key] == null || Convert.ToString(id[item.Key]) == string.Empty)
+                                    dicField[item.Key] = lstFormattedFields.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
+                                    if (dicField[item.Key] == null || Convert.ToString(dicField[item.Key]) == string.Empty)
                                     {
                                         continue;
                                     }
                                     try
                                     {
-                                        var txtDate1_11 = (TextBox)mainPlaceHolder.FindControl("txtDate_" + item.Key);
-                                        DateTime dt1 = Convert.ToDateTime(id[item.Key]);
-                                        txtDate1_11.Text = dt1.ToString("MM/dd/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+                                        var txtDate = (TextBox)mainPlaceHolder.FindControl("txtDate_" + item.Key);
+                                        DateTime dt = Convert.ToDateTime(dicField[item.Key]);
+                                        txtDate.Text = dt.ToString("MM/dd/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception ex) { }
                                     break;
@@ -120,19 +119,19 @@ namespace CustomerPortal.Modules.CustomerPortal
                                 case FieldDataTypesLower.LOOKUP:
                                 case FieldDataTypesLower.CUSTOMER:
                                     var objLookUp = JsonConvert.DeserializeObject<LookUpWrapper>(Convert.ToString(item.Value));
-                                    id[item.Key] = Convert.ToString(objLookUp.Id);
-                                    if (id[item.Key] == null || Convert.ToString(id[item.Key]) == string.Empty)
+                                    dicField[item.Key] = Convert.ToString(objLookUp.Id);
+                                    if (dicField[item.Key] == null || Convert.ToString(dicField[item.Key]) == string.Empty)
                                     {
                                         continue;
                                     }
-                                    var ddl1_11 = (DropDownList)mainPlaceHolder.FindControl("ddl_" + item.Key);
+                                    var ddlLookup = (DropDownList)mainPlaceHolder.FindControl("ddl_" + item.Key);
 
-                                    if (ddl1_11 == null)
+                                    if (ddlLookup == null)
                                         continue;
 
-                                    foreach (ListItem LookUpItem in ddl1_11.Items)
+                                    foreach (ListItem LookUpItem in ddlLookup.Items)
                                     {
-                                        if (LookUpItem.Value.Contains(id[item.Key] + "##"))
+                                        if (LookUpItem.Value.Contains(dicField[item.Key] + "##"))
                                         {
                                             LookUpItem.Selected = true;
                                             break;
@@ -140,43 +139,43 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     }
                                     break;
                                 case FieldDataTypesLower.MONEY:
-                                    var strCurrency  = guest.Currency;
-                                    var lstPriceList = JsonConvert.DeserializeObject<List<LookUpWrapper>>(strCurrency);
+                                    var strCurrency  = requestDetail.Currency;
+                                    var lstCurrency = JsonConvert.DeserializeObject<List<LookUpWrapper>>(strCurrency);
                                     var strSymbol    = string.Empty;
-                                    if (lstPriceList != null)
+                                    if (lstCurrency != null)
                                     {
-                                        strSymbol   = lstPriceList[0].Attributes.Where(t => t.Key.Equals("currencysymbol")).Select(t => t.Value).FirstOrDefault(); // "currencysymbol"
+                                        strSymbol   = lstCurrency[0].Attributes.Where(t => t.Key.Equals("currencysymbol")).Select(t => t.Value).FirstOrDefault(); // "currencysymbol"
                                         if (strSymbol != null)
                                         {
-                                            var nullval = lstFormattedFields.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
-                                            id[item.Key] = nullval.Replace(strSymbol, "");
+                                            var formattedValue = lstFormattedFields.Where(t => t.Key.Equals(item.Key)).Select(t => t.Value).FirstOrDefault();
+                                            dicField[item.Key] = formattedValue.Replace(strSymbol, "");
                                         }
                                         else
                                         {
-                                            id[item.Key] = item.Value;
+                                            dicField[item.Key] = item.Value;
                                         }
                                     }
                                     else
                                     {
-                                        id[item.Key] = item.Value;
+                                        dicField[item.Key] = item.Value;
                                     }
-                                    var txtMoney1_11 = (TextBox)mainPlaceHolder.FindControl("txt_" + item.Key);
-                                    txtMoney1_11.Text = (id[item.Key] == null ? "" : id[item.Key]);
+                                    var txtMoney = (TextBox)mainPlaceHolder.FindControl("txt_" + item.Key);
+                                    txtMoney.Text = (dicField[item.Key] == null ? "" : dicField[item.Key]);
                                     break;
                                 case FieldDataTypesLower.PARTYLIST:
-                                    id[item.Key] = guest.PartyListData.Where(t => t.FieldKey.Equals(item.Key.Trim())).Select(t => t.PartyId).FirstOrDefault();
-                                    if (id[item.Key] == null || Convert.ToString(id[item.Key]) == string.Empty)
+                                    dicField[item.Key] = requestDetail.PartyListData.Where(t => t.FieldKey.Equals(item.Key.Trim())).Select(t => t.PartyId).FirstOrDefault();
+                                    if (dicField[item.Key] == null || Convert.ToString(dicField[item.Key]) == string.Empty)
                                     {
                                         continue;
                                     }
-                                    var ddlPartyList_11 = (DropDownList)mainPlaceHolder.FindControl("ddl_" + item.Key);
+                                    var ddlPartyList = (DropDownList)mainPlaceHolder.FindControl("ddl_" + item.Key);
 
-                                    if (ddlPartyList_11 == null)
+                                    if (ddlPartyList == null)
                                         continue;
 
-                                    foreach (ListItem LookUpItem in ddlPartyList_11.Items)
+                                    foreach (ListItem LookUpItem in ddlPartyList.Items)
                                     {
-                                        if (LookUpItem.Value.Contains(id[item.Key] + "##"))
+                                        if (LookUpItem.Value.Contains(dicField[item.Key] + "##"))
                                         {
                                             LookUpItem.Selected = true;
                                             break;
@@ -185,8 +184,8 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     break;
                                 case FieldDataTypesLower.PICKLIST:
                                     var objPickList = JsonConvert.DeserializeObject<PartyListValue>(Convert.ToString(item.Value));
-                                    id[item.Key]  = Convert.ToString(objPickList.Value);
-                                    if (id[item.Key] == null || Convert.ToString(id[item.Key]) == string.Empty)
+                                    dicField[item.Key]  = Convert.ToString(objPickList.Value);
+                                    if (dicField[item.Key] == null || Convert.ToString(dicField[item.Key]) == string.Empty)
                                     {
                                         continue;
                                     }
@@ -196,7 +195,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     {
                                         continue;
                                     }
-                                    ddlPickList.SelectedIndex = ddlPickList.Items.IndexOf(ddlPickList.Items.FindByValue(id[item.Key]));
+                                    ddlPickList.SelectedIndex = ddlPickList.Items.IndexOf(ddlPickList.Items.FindByValue(dicField[item.Key]));
 
                                     break;
 
@@ -204,18 +203,18 @@ namespace CustomerPortal.Modules.CustomerPortal
                                     break;
                             }
                         }
-                        if (id.Keys.Contains(item.Key) == false)
+                        if (dicField.Keys.Contains(item.Key) == false)
                         {
-                            id.Add(item.Key, item.Value);
+                            dicField.Add(item.Key, item.Value);
                         }
                     }
 
                     string strFields = ""; 
-                    foreach (KeyValuePair<string, object> lst in id)
+                    foreach (KeyValuePair<string, object> field in dicField)
                     {
-                        if (lst.Value != null)
+                        if (field.Value != null)
                         {
-                            List<string> comma_dictionary = new List<string>()
+                            List<string> dataTypeNames = new List<string>()
                      {
                        "BIGINT"
                       ,"BOOLEAN"
@@ -238,21 +237,21 @@ namespace CustomerPortal.Modules.CustomerPortal
                       ,"STRING"
                      };
 
-                            if (comma_dictionary.Contains(Convert.ToString(lst.Value).ToUpper()))
+                            if (dataTypeNames.Contains(Convert.ToString(field.Value).ToUpper()))
                             {
-                                dicAllFields.Add(lst.Key, null);
-                                strFields += lst.Key + "- null";
+                                dicAllFields.Add(field.Key, null);
+                                strFields += field.Key + "- null";
                             }
                             else
                             {
-                                dicAllFields.Add(lst.Key, lst.Value);
-                                strFields = strFields + lst.Key + "- " + Convert.ToString(lst.Value);
+                                dicAllFields.Add(field.Key, field.Value);
+                                strFields = strFields + field.Key + "- " + Convert.ToString(field.Value);
                             }
                         }
                         else
                         {
-                            strFields += lst.Key + "- null";
-                            dicAllFields.Add(lst.Key, lst.Value);
+                            strFields += field.Key + "- null";
+                            dicAllFields.Add(field.Key, field.Value);
                         }
                     }
                 }

@@ -70,21 +70,21 @@ namespace CustomerPortal.Modules.CustomerPortal
                     string moduleCodeName = string.Empty;
                     foreach (Dictionary<string, List<PostData>> module in JsonConvert.DeserializeObject<List<Dictionary<string, List<PostData>>>>(loginData.ResponseData))
                     {
-                        List<PostData> users = module.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
+                        List<PostData> accessibleModules = module.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
 
                         TextBox1.Text = "";
                         if (globalAccessibleModules.Count() == 0)
                         {
-                            foreach (PostData module2 in users)
+                            foreach (PostData accessibleModule in accessibleModules)
                             {
-                                globalAccessibleModules.Add(module2.Key);
+                                globalAccessibleModules.Add(accessibleModule.Key);
 
-                                TextBox1.Text += module2.Key;
+                                TextBox1.Text += accessibleModule.Key;
                             }                           
                         }
 
-                        moduleDisplayName = users.Where(t => t.Key.Equals(moduleName)).Select(t => t.DisplayName).FirstOrDefault();
-                        moduleCodeName = users.Where(t => t.Key.Equals(moduleName)).Select(t => t.Value).FirstOrDefault();
+                        moduleDisplayName = accessibleModules.Where(t => t.Key.Equals(moduleName)).Select(t => t.DisplayName).FirstOrDefault();
+                        moduleCodeName = accessibleModules.Where(t => t.Key.Equals(moduleName)).Select(t => t.Value).FirstOrDefault();
                     }
                     divBreadCrumb.Style.Add("display", "block");
                     bdcr_submodule.Style.Add("display", "inline-block");
@@ -133,19 +133,19 @@ namespace CustomerPortal.Modules.CustomerPortal
                 divAddEditFormSubDiv.Attributes["Class"] = "scp-form-title scp-" + moduleName + "-font scp-default-font";
                 createDiv("div_AllPanel_" + moduleName, "panel Details scp-dtl-panel", "mainPlaceHolder");
 
-                string testLayout = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.Layout).FirstOrDefault();
+                string layoutJson = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.Layout).FirstOrDefault();
 
-                string testEditableFields = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.AllowModifyFields).FirstOrDefault();
-                testEditableFields = (testEditableFields == null || testEditableFields == "")?"[]":testEditableFields;
-                lstEditableFields = JsonConvert.DeserializeObject<List<Dictionary<string, bool>>>(testEditableFields);
+                string editableFieldsJson = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.AllowModifyFields).FirstOrDefault();
+                editableFieldsJson = (editableFieldsJson == null || editableFieldsJson == "")?"[]":editableFieldsJson;
+                lstEditableFields = JsonConvert.DeserializeObject<List<Dictionary<string, bool>>>(editableFieldsJson);
 
-                if (testLayout != null && testLayout != string.Empty)
+                if (layoutJson != null && layoutJson != string.Empty)
                 {
-                    PanelWrapper layoutData = JsonConvert.DeserializeObject<PanelWrapper>(testLayout);
+                    PanelWrapper layoutData = JsonConvert.DeserializeObject<PanelWrapper>(layoutJson);
 
                     //gets options from layout->optionsList
-                    string testOptions = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.OptionsList).FirstOrDefault();
-                    List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>> Options = JsonConvert.DeserializeObject<List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>>>(testOptions ?? "[]");
+                    string optionsJson = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.OptionsList).FirstOrDefault();
+                    List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>> Options = JsonConvert.DeserializeObject<List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>>>(optionsJson ?? "[]");
 
                     listOfOptions = new List<DropOptions>();
                     foreach (Dictionary<string, Dictionary<string, Dictionary<string, int>>> field in Options)//foreach option fields
@@ -299,8 +299,7 @@ namespace CustomerPortal.Modules.CustomerPortal
 
                 createDiv("div_AllPanel_" + moduleName, "panel Details scp-dtl-panel", "profilePlaceHolder");
 
-                string testLayout = string.Empty;
-                testLayout = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.Layout).FirstOrDefault();
+                string layoutJson = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.Layout).FirstOrDefault();
 #endregion
                 divBreadCrumb.Style.Add("display", "block");
                 bdcr_submodule.Style.Add("display", "none");
@@ -313,14 +312,14 @@ namespace CustomerPortal.Modules.CustomerPortal
                 {
                     foreach (Dictionary<string, List<PostData>> module in JsonConvert.DeserializeObject<List<Dictionary<string, List<PostData>>>>(loginData.ResponseData))
                     {
-                        List<PostData> users = module.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
+                        List<PostData> accessibleModules = module.Where(t => t.Key.Trim().Equals("Accessible modules")).Select(t => t.Value).FirstOrDefault();
 
                         TextBox1.Text = "";
-                        foreach(PostData module2 in users)
+                        foreach(PostData accessibleModule in accessibleModules)
                         {
-                            globalAccessibleModules.Add(module2.Key);
+                            globalAccessibleModules.Add(accessibleModule.Key);
 
-                            TextBox1.Text += module2.Key;
+                            TextBox1.Text += accessibleModule.Key;
                         }
                     }
                    
@@ -328,13 +327,13 @@ namespace CustomerPortal.Modules.CustomerPortal
 
 
 
-                string testEditableFields = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.AllowModifyFields).FirstOrDefault();
-                testEditableFields = (testEditableFields == null || testEditableFields == "") ? "[]" : testEditableFields;
-                lstEditableFields = JsonConvert.DeserializeObject<List<Dictionary<string, bool>>>(testEditableFields);
+                string editableFieldsJson = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.AllowModifyFields).FirstOrDefault();
+                editableFieldsJson = (editableFieldsJson == null || editableFieldsJson == "") ? "[]" : editableFieldsJson;
+                lstEditableFields = JsonConvert.DeserializeObject<List<Dictionary<string, bool>>>(editableFieldsJson);
                 
                 //gets options from layout->optionsList
-                string testOptions = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.OptionsList).FirstOrDefault();
-                List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>> Options = JsonConvert.DeserializeObject<List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>>>(testOptions ?? "[]");
+                string optionsJson = loginData.ListOfLayoutData.Where(t => t.DisplayType == "EditView" && t.ModuleCode == moduleName).Select(t => t.OptionsList).FirstOrDefault();
+                List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>> Options = JsonConvert.DeserializeObject<List<Dictionary<string, Dictionary<string, Dictionary<string, int>>>>>(optionsJson ?? "[]");
 
                 listOfOptions = new List<DropOptions>();
                 foreach (Dictionary<string, Dictionary<string, Dictionary<string, int>>> field in Options)//foreach option fields
@@ -357,9 +356,9 @@ namespace CustomerPortal.Modules.CustomerPortal
 
 
                 }
-                if (testLayout != null && testLayout != string.Empty)
+                if (layoutJson != null && layoutJson != string.Empty)
                 {
-                    PanelWrapper layoutData = JsonConvert.DeserializeObject<PanelWrapper>(testLayout);
+                    PanelWrapper layoutData = JsonConvert.DeserializeObject<PanelWrapper>(layoutJson);
 
                     List<string> entitiesList = new List<string>();
                     

@@ -43,8 +43,8 @@ namespace CustomerPortal.Modules.CustomerPortal
             if (strEntityString != string.Empty)
             {
                 strEntityString = strEntityString.Remove(0, 1);
-                string URLData = objAdmin.UserName;
-                if (URLData != null && URLData != "")
+                string crmUserName = objAdmin.UserName;
+                if (crmUserName != null && crmUserName != "")
                 {
                     CRMCredential tempCred = new CRMCredential();
                     tempCred.Username = objAdmin.UserName;
@@ -378,17 +378,17 @@ namespace CustomerPortal.Modules.CustomerPortal
         {
             txtPostBackValue.Text = "0";
             String commandData = (sender as LinkButton).CommandArgument.Split('^')[0];
-            String controlName = "";
+            String moduleName = "";
             commandData = commandData.Replace("###", "^");
             if (commandData.Contains("dbTopModule^ViewAll^"))
             {
                 
                 txtSearchName.Text = string.Empty;
                 
-                controlName = commandData.Replace("dbTopModule^ViewAll^", "");
+                moduleName = commandData.Replace("dbTopModule^ViewAll^", "");
                 ViewState["isEditCall"] = null;
                 ViewState["Layout"] = null;
-                Session["modulename"] = controlName;
+                Session["modulename"] = moduleName;
 
                 if (isStandAlone)
                 {
@@ -396,15 +396,15 @@ namespace CustomerPortal.Modules.CustomerPortal
                     fillUpRepeater();
                 }
                 mainPlaceHolder.Controls.Clear();
-                getListofRecords(controlName,"", "createdon","desc",1, true);
+                getListofRecords(moduleName,"", "createdon","desc",1, true);
             }
             else if (commandData.Contains("recentlink^"))
             {
                 String[] recentData = commandData.Split('^');
                 if (recentData.Length == 3)
                 {
-                    controlName = recentData[1];
-                    Session["modulename"] = controlName;
+                    moduleName = recentData[1];
+                    Session["modulename"] = moduleName;
                     string UID = recentData[2];
 
                     if (isStandAlone)
@@ -417,17 +417,17 @@ namespace CustomerPortal.Modules.CustomerPortal
                     {
                         return;
                     }
-                    showDetailofRecord(controlName);
+                    showDetailofRecord(moduleName);
                 }
             }
             else if (commandData.Contains("recentViewAllLink^"))
             {
 
                 txtSearchName.Text = string.Empty;
-                controlName = commandData.Replace("recentViewAllLink^", "");
+                moduleName = commandData.Replace("recentViewAllLink^", "");
                 ViewState["isEditCall"] = null;
                 ViewState["Layout"] = null;
-                Session["modulename"] = controlName;
+                Session["modulename"] = moduleName;
 
                 if (isStandAlone)
                 {
@@ -435,7 +435,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                     fillUpRepeater();
                 }
                 mainPlaceHolder.Controls.Clear();
-                getListofRecords(controlName, "", "createdon", "desc", 1, true);
+                getListofRecords(moduleName, "", "createdon", "desc", 1, true);
             }
         }
 
@@ -542,38 +542,38 @@ namespace CustomerPortal.Modules.CustomerPortal
                     }
                     else
                     {
-                        HtmlGenericControl parentDiv1 = (HtmlGenericControl)detailPlaceHolder.FindControl(controlToAdd);
-                        if (parentDiv1 != null)
+                        HtmlGenericControl detailParentDiv = (HtmlGenericControl)detailPlaceHolder.FindControl(controlToAdd);
+                        if (detailParentDiv != null)
                         {
 
-                            parentDiv1.Controls.Add(childControl);
+                            detailParentDiv.Controls.Add(childControl);
 
                         }
                         else
                         {
-                            HtmlGenericControl parentDiv2 = (HtmlGenericControl)dbTopModulesPlaceholder.FindControl(controlToAdd);
-                            if (parentDiv2 != null)
+                            HtmlGenericControl dbTopModulesParentDiv = (HtmlGenericControl)dbTopModulesPlaceholder.FindControl(controlToAdd);
+                            if (dbTopModulesParentDiv != null)
                             {
 
-                                parentDiv2.Controls.Add(childControl);
+                                dbTopModulesParentDiv.Controls.Add(childControl);
 
                             }
                             else
                             {
-                                HtmlGenericControl parentDiv3 = (HtmlGenericControl)dbRecentActivityPlaceholder.FindControl(controlToAdd);
-                                if (parentDiv3 != null)
+                                HtmlGenericControl dbRecentActivityParentDiv = (HtmlGenericControl)dbRecentActivityPlaceholder.FindControl(controlToAdd);
+                                if (dbRecentActivityParentDiv != null)
                                 {
 
-                                    parentDiv3.Controls.Add(childControl);
+                                    dbRecentActivityParentDiv.Controls.Add(childControl);
 
                                 }
                                 else
                                 {
-                                    HtmlGenericControl parentDiv4 = (HtmlGenericControl)profilePlaceHolder.FindControl(controlToAdd);
-                                    if (parentDiv4 != null)
+                                    HtmlGenericControl profileParentDiv = (HtmlGenericControl)profilePlaceHolder.FindControl(controlToAdd);
+                                    if (profileParentDiv != null)
                                     {
 
-                                        parentDiv4.Controls.Add(childControl);
+                                        profileParentDiv.Controls.Add(childControl);
 
                                     }
                                 }

@@ -26,12 +26,12 @@ namespace CustomerPortal.Modules.CustomerPortal
         {
             try
             {
-                int count = Convert.ToInt32(objAdmin.RecordsPerPage);
-                count = (count == 0 ? 5 : count);
+                int recordsPerPage = Convert.ToInt32(objAdmin.RecordsPerPage);
+                recordsPerPage = (recordsPerPage == 0 ? 5 : recordsPerPage);
                 if (searchKeyWord == null || sortFieldName == null || sortType == null)
                     return;
                 sortFieldName = (sortFieldName == null || sortFieldName == string.Empty ? "_" : sortFieldName);
-                double pageCount = (double)((decimal)recordCount / Convert.ToDecimal(count));
+                double pageCount = (double)((decimal)recordCount / Convert.ToDecimal(recordsPerPage));
                 int totalPageCount = (int)Math.Ceiling(pageCount);
                 List<ListItem> pages = new List<ListItem>();
                 if (totalPageCount > 1)
@@ -56,17 +56,17 @@ namespace CustomerPortal.Modules.CustomerPortal
                     btnLeftPagerNavigationSelect.Style["display"] = "none";
                 }
 
-                Button btnRightPageNaigationSelect = (Button)FindControlInRepeater.FindControl(rptPager, "btnSelectRightPage");
+                Button btnRightPagerNavigationSelect = (Button)FindControlInRepeater.FindControl(rptPager, "btnSelectRightPage");
                 if (totalPageCount > 1 && currentPage != totalPageCount)
                 {
-                    btnRightPageNaigationSelect.Enabled = true;
-                    btnRightPageNaigationSelect.Style["display"] = "inline-block";
-                    btnRightPageNaigationSelect.CommandArgument = string.Format("{0}##{1}##{2}##{3}", currentPage, searchKeyWord, sortFieldName, sortType);
+                    btnRightPagerNavigationSelect.Enabled = true;
+                    btnRightPagerNavigationSelect.Style["display"] = "inline-block";
+                    btnRightPagerNavigationSelect.CommandArgument = string.Format("{0}##{1}##{2}##{3}", currentPage, searchKeyWord, sortFieldName, sortType);
                 }
                 else
                 {
-                    btnRightPageNaigationSelect.Enabled = false;
-                    btnRightPageNaigationSelect.Style["display"] = "none";
+                    btnRightPagerNavigationSelect.Enabled = false;
+                    btnRightPagerNavigationSelect.Style["display"] = "none";
                 }
             }
             catch (Exception ex)
@@ -92,9 +92,9 @@ namespace CustomerPortal.Modules.CustomerPortal
             if (e.Item.ItemType == ListItemType.Header)
             {
                 //Headers loop
-                Repeater rptRows = e.Item.FindControl("rptHeader") as Repeater;
-                rptRows.DataSource = listHeadersWithClass;
-                rptRows.DataBind();
+                Repeater rptHeader = e.Item.FindControl("rptHeader") as Repeater;
+                rptHeader.DataSource = listHeadersWithClass;
+                rptHeader.DataBind();
             }
             if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
             {

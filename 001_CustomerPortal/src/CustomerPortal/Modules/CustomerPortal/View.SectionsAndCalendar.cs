@@ -89,53 +89,53 @@ namespace CustomerPortal.Modules.CustomerPortal
         }
         protected void btnPage_Click(object sender, EventArgs e)
         {
-            string _CommandArgument = (sender as Button).CommandArgument;
-            _CommandArgument = _CommandArgument.Replace("##", "^");
-            int ClickPageNumber = Convert.ToInt32(_CommandArgument.Split('^')[0]);
-            string commandArgument = _CommandArgument.Split('^')[1] == "_" ? "" : _CommandArgument.Split('^')[1];
-            string _FecthId = _CommandArgument.Split('^')[2];
+            string commandArgument = (sender as Button).CommandArgument;
+            commandArgument = commandArgument.Replace("##", "^");
+            int ClickPageNumber = Convert.ToInt32(commandArgument.Split('^')[0]);
+            string searchKeyWord = commandArgument.Split('^')[1] == "_" ? "" : commandArgument.Split('^')[1];
+            string sortFieldName = commandArgument.Split('^')[2];
 
-            getListofRecords(Convert.ToString(Session["modulename"]), commandArgument, _FecthId, _CommandArgument.Split('^')[3], ClickPageNumber, true);
+            getListofRecords(Convert.ToString(Session["modulename"]), searchKeyWord, sortFieldName, commandArgument.Split('^')[3], ClickPageNumber, true);
 
         }
         protected void btnPageClick_Click(object sender, EventArgs e)
         {
             txtPostBackValue.Text = "0";
-            string _CommandArgument = (sender as Button).CommandArgument;
-            _CommandArgument = _CommandArgument.Replace("##", "^");
-            int ClickPageNumber = Convert.ToInt32(_CommandArgument.Split('^')[0]);
-            string commandArgument = _CommandArgument.Split('^')[1] == "_" ? "" : _CommandArgument.Split('^')[1];
-            string _FecthId = _CommandArgument.Split('^')[2];
-            getListofRecords(Convert.ToString(Session["modulename"]), commandArgument, _FecthId, _CommandArgument.Split('^')[3], ClickPageNumber, true);
+            string commandArgument = (sender as Button).CommandArgument;
+            commandArgument = commandArgument.Replace("##", "^");
+            int ClickPageNumber = Convert.ToInt32(commandArgument.Split('^')[0]);
+            string searchKeyWord = commandArgument.Split('^')[1] == "_" ? "" : commandArgument.Split('^')[1];
+            string sortFieldName = commandArgument.Split('^')[2];
+            getListofRecords(Convert.ToString(Session["modulename"]), searchKeyWord, sortFieldName, commandArgument.Split('^')[3], ClickPageNumber, true);
 
         }
         protected void btnSelectLeftPage_Click(object sender, EventArgs e)
         {
-            string _CommandArgument = (sender as Button).CommandArgument;
-            _CommandArgument = _CommandArgument.Replace("##", "^");
-            int ClickPageNumber = Convert.ToInt32(_CommandArgument.Split('^')[0]);
-            string commandArgument = _CommandArgument.Split('^')[1] == "_" ? "" : _CommandArgument.Split('^')[1];
-            string _FecthId = _CommandArgument.Split('^')[2];
-            getListofRecords(Convert.ToString(Session["modulename"]), commandArgument, _FecthId, _CommandArgument.Split('^')[3], ClickPageNumber - 1, true);
+            string commandArgument = (sender as Button).CommandArgument;
+            commandArgument = commandArgument.Replace("##", "^");
+            int ClickPageNumber = Convert.ToInt32(commandArgument.Split('^')[0]);
+            string searchKeyWord = commandArgument.Split('^')[1] == "_" ? "" : commandArgument.Split('^')[1];
+            string sortFieldName = commandArgument.Split('^')[2];
+            getListofRecords(Convert.ToString(Session["modulename"]), searchKeyWord, sortFieldName, commandArgument.Split('^')[3], ClickPageNumber - 1, true);
         }
         protected void btnSelectRightPage_Click(object sender, EventArgs e)
         {
-            string _CommandArgument = (sender as Button).CommandArgument;
-            _CommandArgument = _CommandArgument.Replace("##", "^");
-            int ClickPageNumber = Convert.ToInt32(_CommandArgument.Split('^')[0]);
-            string commandArgument = _CommandArgument.Split('^')[1] == "_" ? "" : _CommandArgument.Split('^')[1];
-            string _FecthId = _CommandArgument.Split('^')[2];
-            getListofRecords(Convert.ToString(Session["modulename"]), commandArgument, _FecthId, _CommandArgument.Split('^')[3], ClickPageNumber + 1, true);
+            string commandArgument = (sender as Button).CommandArgument;
+            commandArgument = commandArgument.Replace("##", "^");
+            int ClickPageNumber = Convert.ToInt32(commandArgument.Split('^')[0]);
+            string searchKeyWord = commandArgument.Split('^')[1] == "_" ? "" : commandArgument.Split('^')[1];
+            string sortFieldName = commandArgument.Split('^')[2];
+            getListofRecords(Convert.ToString(Session["modulename"]), searchKeyWord, sortFieldName, commandArgument.Split('^')[3], ClickPageNumber + 1, true);
         }
         protected void annotationDownloadCall_ServerClick1(object sender, EventArgs e)
         {
             try
             {
                 testError.InnerHtml = testError.InnerHtml + "inside call";
-                string _CommandArgument = (sender as HtmlAnchor).Attributes["CustomData"];
-                _CommandArgument = _CommandArgument.Replace("##", "^");
-                string filename = _CommandArgument.Split('^')[0];
-                string annotationId = _CommandArgument.Split('^')[1];
+                string commandArgument = (sender as HtmlAnchor).Attributes["CustomData"];
+                commandArgument = commandArgument.Replace("##", "^");
+                string filename = commandArgument.Split('^')[0];
+                string annotationId = commandArgument.Split('^')[1];
                 CRMCredential crmCred = new CRMCredential();
                 crmCred.Username = objAdmin.UserName;
                 crmCred.Password = objAdmin.Password;
@@ -311,38 +311,38 @@ namespace CustomerPortal.Modules.CustomerPortal
                             {
                                 foreach (Dictionary<string, object> record in listDicAllRecords)
                                 {
-                                    Calendar_Class currVar = new Calendar_Class();
+                                    Calendar_Class calendarEvent = new Calendar_Class();
                                     string strRecordId = (string)record.Where(t => t.Key.Equals("activityid")).Select(t => t.Value).FirstOrDefault();
-                                    currVar.id = strRecordId;
+                                    calendarEvent.id = strRecordId;
                                     string recordTitle = (string)record.Where(t => t.Key.Equals("subject")).Select(t => t.Value).FirstOrDefault();
-                                    currVar.title = recordTitle == null ? "" : recordTitle;
+                                    calendarEvent.title = recordTitle == null ? "" : recordTitle;
                                     string scheduledStart = (string)record.Where(t => t.Key.Equals("scheduledstart")).Select(t => t.Value).FirstOrDefault();
                                     if (scheduledStart != null)
                                     {
                                         DateTime startDate = Convert.ToDateTime(scheduledStart);
-                                        currVar.start = startDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                                        calendarEvent.start = startDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                                        
                                         string scheduledEnd = (string)record.Where(t => t.Key.Equals("scheduledend")).Select(t => t.Value).FirstOrDefault();
                                         if (scheduledEnd != null)
                                         {
                                             DateTime endDate = Convert.ToDateTime(scheduledEnd);
-                                            currVar.end = endDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-                                            currVar.allDay = false;
-                                            currVar.url = string.Format("{0}##{1}", module.Key, currVar.id);
+                                            calendarEvent.end = endDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                                            calendarEvent.allDay = false;
+                                            calendarEvent.url = string.Format("{0}##{1}", module.Key, calendarEvent.id);
                                             if (module.Key.Equals("phonecall"))
                                             {
-                                                currVar.backgroundColor = phoneCallColor;
+                                                calendarEvent.backgroundColor = phoneCallColor;
                                             }
                                             else if (module.Key.Equals("task"))
                                             {
-                                                currVar.backgroundColor = taskColor;
+                                                calendarEvent.backgroundColor = taskColor;
                                             }
                                             else if (module.Key.Equals("appointment"))
                                             {
-                                                currVar.backgroundColor = appointmentColor;
+                                                calendarEvent.backgroundColor = appointmentColor;
                                             }
 
-                                            events.Add(currVar);
+                                            events.Add(calendarEvent);
 
                                         }
                                     }
@@ -357,7 +357,6 @@ namespace CustomerPortal.Modules.CustomerPortal
                         }
                     }
                 }
-                serializer = new JavaScriptSerializer();
                 label_json.InnerHtml = serializer.Serialize(events);
             }
             catch (Exception ex)
