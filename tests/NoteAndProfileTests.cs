@@ -74,6 +74,8 @@ public class NoteAndProfileTests
         string phone = browser.Find("txt_telephone1").GetAttribute("value"), newPhone = "555-" + new Random().Next(1000, 9999);
         await browser.Post("btnSubmitProfile", new() { ["txt_telephone1"] = newPhone });
         Assert.Equal("Profile updated successfully.", browser.Text("sucmsg_pro"));
+        await browser.Post("linkProfile");      // My Profile on the page that shows the saved profile
+        Assert.Equal(newPhone, browser.Find("txt_telephone1").GetAttribute("value"));
 
         await browser.Post("btnCancelProfile");
         Assert.Contains("display:block", browser.Find("divDashboard").GetAttribute("style"));

@@ -433,7 +433,7 @@ namespace CustomerPortal.Modules.CustomerPortal
                     tb.Enabled = false;
                 }
 
-                if ((HtmlGenericControl)profilePlaceHolder.FindControl(tb.ID) != null)
+                if (profilePlaceHolder.FindControl(tb.ID) != null)
                     return;
 
                 tb.Text = "";
